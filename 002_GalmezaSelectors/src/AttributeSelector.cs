@@ -1,0 +1,124 @@
+using System;
+using System.Linq;
+
+namespace Galmeza.Selectors
+{
+    /// <summary>
+    /// Holds one bracketed attribute test from a selector, such as a name alone or a name, an
+    /// operator and a value.
+    /// </summary>
+    public class AttributeSelector
+    {
+        private string p_name;
+        private string p_value;
+        private AttributeSelectorOperator p_operator;
+        private string[] p_words;
+
+        public string Name
+        {
+            get { return p_name; }
+        }
+        public AttributeSelectorOperator Operator
+        {
+            get { return p_operator; }
+        }
+        public string Value
+        {
+            get { return p_value; }
+        }
+
+        public AttributeSelector(string name, AttributeSelectorOperator attributeOperator, string value)
+        {
+            this.p_name = name;
+            this.p_value = value;
+            this.p_operator = attributeOperator;
+        }
+
+        /// <summary>
+        /// Only MatchAny looks at presence alone; every other operator needs the attribute value,
+        /// and a missing attribute (null) never matches.
+        /// </summary>
+        public bool MatchesNode<T>(T node, ISelectable<T> selectable)
+        {
+            switch (this.Operator)
+            {
+                case AttributeSelectorOperator.MatchAny:
+                    return selectable.ContainsAttribute(node, this.Name);
+
+                case AttributeSelectorOperator.MatchExact:
+                    string tempVal = selectable.GetAttributeValue(node, this.Name, null);
+                    if (tempVal != null && tempVal.Equals(this.Value))
+                    {
+                        return true;
+                    }
+                    break;
+
+                // The value is compared as one whole string against the words of the selector
+                // value, not split into the node's words.
+                case AttributeSelectorOperator.MatchWords:
+                    tempVal = selectable.GetAttributeValue(node, this.Name, null);
+                    if (tempVal != null && MatchWords(tempVal))
+                    {
+                        return true;
+                    }
+                    break;
+
+                case AttributeSelectorOperator.MatchLanguage:
+                    tempVal = selectable.GetAttributeValue(node, this.Name, null);
+                    // Splitting on '-' means a value such as "en-US" matches a selector value of
+                    // "en", and also one of "US".
+                    if (tempVal != null && tempVal.Split(new char[] { '-' }).Contains(this.Value, StringComparison.Ordinal))
+                    {
+                        return true;
+                    }
+                    break;
+
+                case AttributeSelectorOperator.MatchStartsWith:
+                    tempVal = selectable.GetAttributeValue(node, this.Name, null);
+                    // StartsWith, EndsWith and Contains here use the default string comparison for
+                    // these calls, not the Ordinal comparison used by the word and language cases.
+                    if(tempVal != null && tempVal.StartsWith(this.Value))
+                    {
+                        return true;
+                    }
+                    break;
+
+                case AttributeSelectorOperator.MatchEndsWith:
+                    tempVal = selectable.GetAttributeValue(node, this.Name, null);
+                    if (tempVal != null && tempVal.EndsWith(this.Value))
+                    {
+                        return true;
+                    }
+                    break;
+
+                case AttributeSelectorOperator.MatchContains:
+                    tempVal = selectable.GetAttributeValue(node, this.Name, null);
+                    if (tempVal != null && tempVal.Contains(this.Value))
+                    {
+                        return true;
+                    }
+                    break;
+            }
+
+            return false;
+        }
+
+        private bool MatchWords(string value)
+        {
+            //Lazily initialize the words array
+            if(p_words == null)
+            {
+                // The words are cached after the first call, so Value must not change once
+                // matching has begun.
+                p_words = p_value.GetWords();
+            }
+
+            if (p_words.Contains(value, StringComparison.Ordinal))
+            {
+                return true;
+            }
+
+            return false;
+        }
+    }
+}
