@@ -12,7 +12,6 @@ namespace Galmeza.Selectors
         private string p_name;
         private string p_value;
         private AttributeSelectorOperator p_operator;
-        private string[] p_words;
 
         public string Name
         {
@@ -53,8 +52,8 @@ namespace Galmeza.Selectors
                     }
                     break;
 
-                // The value is compared as one whole string against the words of the selector
-                // value, not split into the node's words.
+                // The node's value is split into words, and the selector value must be one of
+                // them.
                 case AttributeSelectorOperator.MatchWords:
                     tempVal = selectable.GetAttributeValue(node, this.Name, null);
                     if (tempVal != null && MatchWords(tempVal))
@@ -105,20 +104,7 @@ namespace Galmeza.Selectors
 
         private bool MatchWords(string value)
         {
-            //Lazily initialize the words array
-            if(p_words == null)
-            {
-                // The words are cached after the first call, so Value must not change once
-                // matching has begun.
-                p_words = p_value.GetWords();
-            }
-
-            if (p_words.Contains(value, StringComparison.Ordinal))
-            {
-                return true;
-            }
-
-            return false;
+            return value.GetWords().Contains(p_value, StringComparison.Ordinal);
         }
     }
 }

@@ -94,7 +94,7 @@ namespace Galmeza.Selectors
         {
             List<int> index = new List<int>();
 
-            for (int n = 0; n <= count; n++)
+            for (int n = 0; n <= count + Math.Abs(offset); n++)
             {
                 int result = step * n + offset;
 

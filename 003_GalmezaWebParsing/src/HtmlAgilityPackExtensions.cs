@@ -101,11 +101,7 @@ namespace Galmeza.WebParsing
                 {
                     return WebUtility.HtmlDecode(((HtmlTextNode)htmlNode).Text);
                 }
-                else if (htmlNode.NodeType == HtmlNodeType.Comment)
-                {
-                    return ((HtmlCommentNode)htmlNode).Comment;
-                }
-                else if (!htmlNode.HasChildNodes)
+                else if (htmlNode.NodeType == HtmlNodeType.Comment || !htmlNode.HasChildNodes)
                 {
                     return string.Empty;
                 }
