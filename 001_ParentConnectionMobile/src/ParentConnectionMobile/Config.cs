@@ -19,7 +19,8 @@ namespace ParentConnectionMobile
         // Configuration options
 
         // Required Districts configuration
-        public const string DistrictSiteRoot = "https://district.example/api/";
+        // DISTRICT_SITE_ROOT, when set, points the app at another district web service.
+        public static readonly string DistrictSiteRoot = Environment.GetEnvironmentVariable("DISTRICT_SITE_ROOT") ?? "https://district.example/api/";
         public const string PublicAPIKey = "YOUR_PUBLIC_API_KEY";
         public const string PrivateAPIKey = "YOUR_PRIVATE_API_KEY";
 

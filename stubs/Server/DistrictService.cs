@@ -1,0 +1,124 @@
+// Stand-in for the district web service: the routes the app calls under /api/, answered from
+// data.json. Requests without an authid header are refused, as the real service does.
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+
+namespace StandIn.Server
+{
+    public class DistrictService
+    {
+        /// <summary>How long, in seconds, the app may answer from its cache (the CacheTTL header).</summary>
+        public int CacheTTL { get; set; } = 3600;
+
+        /// <summary>Subscriptions made through ManageNotifications, as "appid|code|dev|token".</summary>
+        public ConcurrentDictionary<string, bool> Subscriptions { get; } = new ConcurrentDictionary<string, bool>();
+
+        /// <summary>Requests answered, by path, so a test can see whether the app asked at all.</summary>
+        public ConcurrentDictionary<string, int> Hits { get; } = new ConcurrentDictionary<string, int>();
+
+        public JsonObject Data { get; }
+
+        public DistrictService(string dataPath)
+        {
+            Data = JsonNode.Parse(File.ReadAllText(dataPath ?? Path.Combine(AppContext.BaseDirectory, "data.json"))).AsObject();
+        }
+
+        /// <summary>
+        /// Builds the web application that answers from this service.
+        /// </summary>
+        public WebApplication Build(string[] args)
+        {
+            var app = WebApplication.CreateBuilder(args).Build();
+            Map(app);
+            return app;
+        }
+
+        private void Map(WebApplication app)
+        {
+            var api = app.MapGroup("/api");
+            api.AddEndpointFilter(async (context, next) =>
+            {
+                var http = context.HttpContext;
+                Hits.AddOrUpdate(http.Request.Path.Value ?? "", 1, (_, n) => n + 1);
+                if (string.IsNullOrEmpty(http.Request.Headers["authid"]))
+                    return Results.StatusCode(StatusCodes.Status401Unauthorized);
+                return await next(context);
+            });
+
+            api.MapGet("/GetCachedDistricts", (HttpContext http) => Cached(http, CachedDistricts(http.Request)));
+            api.MapGet("/ManageNotifications", (string appid, string code, string dev, string method, string token) =>
+            {
+                var key = string.Join("|", appid, code ?? "", dev, token);
+                if (method == "subscribe")
+                    Subscriptions[key] = true;
+                else if (method == "unsubscribe")
+                    Subscriptions.TryRemove(key, out _);
+                else
+                    return Results.BadRequest();
+                return Results.Text("OK");
+            });
+        }
+
+        /// <summary>
+        /// The districts in the shape the app reads, with portal urls made absolute on this server.
+        /// </summary>
+        private JsonArray CachedDistricts(HttpRequest request)
+        {
+            var root = new Uri($"{request.Scheme}://{request.Host}/");
+            var districts = new JsonArray();
+            foreach (var d in Data["districts"].AsArray())
+            {
+                var urls = new JsonArray();
+                foreach (var u in d["urls"].AsArray())
+                {
+                    urls.Add(new JsonObject
+                    {
+                        ["name"] = (string)u["name"],
+                        ["key"] = (string)u["key"],
+                        ["logintype"] = (int)u["logintype"],
+                        ["apiclassname"] = (string)u["apiclassname"],
+                        ["url"] = new Uri(root, (string)u["url"]).AbsoluteUri,
+                    });
+                }
+
+                districts.Add(new JsonObject
+                {
+                    ["districtname"] = (string)d["name"],
+                    ["districtkey"] = (string)d["key"],
+                    ["districtid"] = (string)d["id"],
+                    ["openenrollment"] = (bool)d["openenrollment"],
+                    ["coords"] = new JsonArray(d["coords"].AsArray().Select(c => (JsonNode)new JsonObject
+                    {
+                        ["Latitude"] = (double)c[0],
+                        ["Longitude"] = (double)c[1],
+                    }).ToArray()),
+                    ["urls"] = urls,
+                });
+            }
+
+            return districts;
+        }
+
+        /// <summary>
+        /// Answers with a CacheKey made from the body and the TTL; a request that already holds
+        /// that key gets 304 Not Modified.
+        /// </summary>
+        private IResult Cached(HttpContext http, JsonNode body)
+        {
+            var json = body.ToJsonString();
+            var key = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(json))).Substring(0, 16);
+            http.Response.Headers["CacheKey"] = key;
+            http.Response.Headers["CacheTTL"] = CacheTTL.ToString();
+            if (http.Request.Headers["CacheKey"] == key)
+                return Results.StatusCode(StatusCodes.Status304NotModified);
+            return Results.Text(json, "application/json");
+        }
+    }
+}

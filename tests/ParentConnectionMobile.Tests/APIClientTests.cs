@@ -1,0 +1,124 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Galmeza.WebAPIClient;
+using Galmeza.WebAPIClient.Encryption;
+using Telranix.Grades;
+using Telranix.Grades.Models;
+using Xunit;
+
+namespace ParentConnectionMobile.Tests
+{
+    public class APIClientTests : IClassFixture<StandInServer>
+    {
+        private readonly StandInServer p_server;
+
+        public APIClientTests(StandInServer server)
+        {
+            p_server = server;
+        }
+
+        private int Hits(string path) => p_server.Service.Hits.TryGetValue("/api/" + path, out var n) ? n : 0;
+
+        [Fact]
+        public async Task LoadsTheDistrictList()
+        {
+            var districts = await p_server.NewClient().GetObjectAsync<CachedDistricts>("GetCachedDistricts");
+
+            Assert.Equal(new[] { "riverbend", "cedarhills", "lonepine" }, districts.Select(d => d.DistrictKey));
+            var riverbend = districts[0];
+            Assert.Equal("Riverbend ISD", riverbend.DistrictName);
+            Assert.False(riverbend.OpenEnrollment);
+            Assert.Equal(LoginTypes.Parent, riverbend.Urls[0].LoginType);
+            Assert.Equal("GradeSpeed.GradeSpeedAPI", riverbend.Urls[0].APIClassName);
+            Assert.Equal(p_server.SiteRoot.Replace("api/", "gradespeed/"), riverbend.Urls[0].Url);
+            Assert.Equal(2, riverbend.Coordinates.Count);
+            Assert.Equal(-97.7431, riverbend.Coordinates[0].Longitude);
+        }
+
+        [Fact]
+        public async Task CachedResponseServesWithinTTLAndWithoutNetwork()
+        {
+            var cachePath = StandInServer.NewCachePath();
+            var client = p_server.NewClient(cachePath);
+            var before = Hits("GetCachedDistricts");
+
+            var first = await client.GetAsync("GetCachedDistricts");
+            var second = await client.GetAsync("GetCachedDistricts");
+            Assert.Equal(before + 1, Hits("GetCachedDistricts"));
+            Assert.Equal(first.ResponseString, second.ResponseString);
+            Assert.Equal(first.CacheKey, second.CacheKey);
+
+            // Past its TTL the cache is asked about again: the server answers 304 for the same key,
+            // and the cached copy is used with its TTL restarted.
+            var cached = new CachedHttpResponse(cachePath, "en-US", client.RelativeUri("GetCachedDistricts"));
+            File.SetLastWriteTimeUtc(cached.FileName, DateTime.UtcNow.AddDays(-1));
+            Assert.False(cached.CacheWithinTTL());
+            var revalidated = await client.GetAsync("GetCachedDistricts");
+            Assert.Equal(before + 2, Hits("GetCachedDistricts"));
+            Assert.Equal(first.ResponseString, revalidated.ResponseString);
+            Assert.True(cached.CacheWithinTTL());
+
+            File.SetLastWriteTimeUtc(cached.FileName, DateTime.UtcNow.AddDays(-1));
+            client.NetworkReachabilityDelegate = () => false;
+            var offline = await client.GetAsync("GetCachedDistricts");
+            Assert.Equal(before + 2, Hits("GetCachedDistricts"));
+            Assert.Equal(first.ResponseString, offline.ResponseString);
+        }
+
+        [Fact]
+        public async Task WithoutCacheTheErrorReachesTheCaller()
+        {
+            var offline = p_server.NewClient();
+            offline.NetworkReachabilityDelegate = () => false;
+            await Assert.ThrowsAsync<HttpRequestException>(() => offline.GetAsync("GetCachedDistricts"));
+
+            var unsigned = p_server.NewClient();
+            unsigned.PublicKey = "";
+            var error = await Assert.ThrowsAsync<HttpRequestException>(() => unsigned.GetAsync("GetCachedDistricts"));
+            Assert.Equal(HttpStatusCode.Unauthorized, error.StatusCode);
+        }
+
+        [Fact]
+        public async Task SignatureDecryptsToTheSignedRequestText()
+        {
+            var client = p_server.NewClient();
+            var request = new AuthenticatedHttpRequest(client, HttpMethod.Post, "Form?x=1", new BinaryHttpRequestData("application/x-www-form-urlencoded", "a=1&b=2").GetContent());
+
+            var headers = await request.GetRequestHeaders();
+            Assert.Equal("test-public-key", headers["authid"]);
+            Assert.Equal("device-1", headers["deviceid"]);
+            var text = new EncryptionBase(new PrivateKeyPair(TestKeys.PrivateKey)).Decrypt(headers["signature"]);
+            Assert.StartsWith("requestDateUtc=", text);
+            Assert.EndsWith("&requestPathHash=" + WebUtility.UrlEncode(Hash.GetMD5HashBase64("/api/Form?x=1")) +
+                "&requestBodyHash=" + WebUtility.UrlEncode(Hash.GetMD5HashBase64(System.Text.Encoding.UTF8.GetBytes("a=1&b=2"))), text);
+
+            var outside = new AuthenticatedHttpRequest(client, HttpMethod.Get, "http://elsewhere.test/x", null);
+            Assert.Empty(await outside.GetRequestHeaders());
+        }
+
+        [Fact]
+        public void FormsUriSplitsProtocolPathAndQuery()
+        {
+            var web = new FormsUri("http://host/a/b?x=1&y=a%20b");
+            Assert.Equal("http://", web.Protocol);
+            Assert.Equal("host/a/b?x=1&y=a%20b", web.PathAndQuery);
+            Assert.Equal("host/a/b", web.Path);
+            Assert.Equal("?x=1&y=a%20b", web.Query);
+            Assert.Equal("a b", web.QueryString["y"]);
+
+            var app = new FormsUri("browser:page");
+            Assert.Equal("browser:", app.Protocol);
+            Assert.Equal("page", app.Path);
+            Assert.Equal("", app.Query);
+
+            var plain = new FormsUri("page?x");
+            Assert.Equal("", plain.Protocol);
+            Assert.Equal("page", plain.Path);
+            Assert.Equal("", plain.QueryString["x"]);
+        }
+    }
+}
