@@ -64,6 +64,10 @@ namespace StandIn.Server
                     return Results.BadRequest();
                 return Results.Text("OK");
             });
+
+            GradeSpeedPortal.Map(app, new Portal(this, "gradespeed/", "GradeSpeedSession"));
+            TxConnectPortal.Map(app, new Portal(this, "txconnect/", "TxConnectSession"));
+            SkywardPortal.Map(app, new Portal(this, "skyward/", "SkywardSession"));
         }
 
         /// <summary>

@@ -24,19 +24,22 @@ namespace ParentConnectionMobile.Tests
         private int Hits(string path) => p_server.Service.Hits.TryGetValue("/api/" + path, out var n) ? n : 0;
 
         [Fact]
-        public async Task LoadsTheDistrictList()
+        public async Task LoadsTheDistrictListAndFindsTheNearest()
         {
-            var districts = await p_server.NewClient().GetObjectAsync<CachedDistricts>("GetCachedDistricts");
+            var districts = new Districts();
+            await districts.LoadDistrictsAsync(p_server.NewClient());
 
-            Assert.Equal(new[] { "riverbend", "cedarhills", "lonepine" }, districts.Select(d => d.DistrictKey));
-            var riverbend = districts[0];
-            Assert.Equal("Riverbend ISD", riverbend.DistrictName);
-            Assert.False(riverbend.OpenEnrollment);
-            Assert.Equal(LoginTypes.Parent, riverbend.Urls[0].LoginType);
-            Assert.Equal("GradeSpeed.GradeSpeedAPI", riverbend.Urls[0].APIClassName);
-            Assert.Equal(p_server.SiteRoot.Replace("api/", "gradespeed/"), riverbend.Urls[0].Url);
-            Assert.Equal(2, riverbend.Coordinates.Count);
-            Assert.Equal(-97.7431, riverbend.Coordinates[0].Longitude);
+            Assert.Equal(new[] { "riverbend", "cedarhills", "lonepine" }, districts.Select(d => d.Key));
+            var url = districts[0].Urls[0];
+            Assert.Equal(LoginTypes.Parent, url.LoginType);
+            Assert.Equal(typeof(Telranix.Grades.GradeSpeed.GradeSpeedAPI), url.GradeAPIType);
+            Assert.Equal(p_server.SiteRoot.Replace("api/", "gradespeed/"), url.Url);
+            Assert.Equal(2, districts[0].Locations.Count);
+            Assert.Equal("Cedar Hills CISD", districts[1].ShortName);
+
+            Assert.Equal(1, districts.GetNearest(new LatLong(32.9, -96.9), false));
+            Assert.Equal(0, districts.GetNearest(new LatLong(30.31, -97.76), false));
+            Assert.Equal(2, districts.GetNearest(new LatLong(32.9, -96.9), true));
         }
 
         [Fact]

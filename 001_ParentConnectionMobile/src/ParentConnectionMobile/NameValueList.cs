@@ -236,3 +236,44 @@ namespace ParentConnectionMobile
 		}
 	}
 }
+
+namespace Telranix.Grades
+{
+	using System.Net;
+
+	/// <summary>
+	/// The string list with a url query's encoding: decode a query, set values, encode it again.
+	/// </summary>
+	public class NameValueList : ParentConnectionMobile.NameValueList<string>
+	{
+		public static NameValueList UrlDecode(string query)
+		{
+			var list = new NameValueList();
+			foreach (var pair in (query ?? "").TrimStart('?').Split('&'))
+			{
+				if (pair.Length > 0)
+				{
+					var index = pair.IndexOf('=');
+					var name = WebUtility.UrlDecode(index < 0 ? pair : pair.Substring(0, index));
+					list.Set(name, index < 0 ? "" : WebUtility.UrlDecode(pair.Substring(index + 1)));
+				}
+			}
+			return list;
+		}
+
+		public void Set(string name, string value)
+		{
+			this[name] = value;
+		}
+
+		public string UrlEncode()
+		{
+			var parts = new System.Collections.Generic.List<string>();
+			foreach (var item in this)
+			{
+				parts.Add(WebUtility.UrlEncode(item.Name) + "=" + WebUtility.UrlEncode(item.Value));
+			}
+			return string.Join("&", parts);
+		}
+	}
+}

@@ -54,7 +54,7 @@ namespace Telranix.Grades
         // convert the client type to the actual gradespeed type
         private Type GetGradeAPIType(String apiClassName)
         {
-            // Only these two class names map to a type; any other name, including null, gives a
+            // Only these three class names map to a type; any other name, including null, gives a
             // null API type that is still stored on the url entry.
             switch (apiClassName)
             {
@@ -62,6 +62,8 @@ namespace Telranix.Grades
                     return typeof(GradeSpeed.GradeSpeedAPI);
                 case "txConnect.txConnectAPI":
                     return typeof(txConnect.txConnectAPI);
+                case "SkywardAPI":
+                    return typeof(SkywardAPI);
                 default:
                     return null;
             }
