@@ -137,7 +137,7 @@ namespace ParentConnectionMobile
                             var firstStudent = aGradeAPI.GetDefaultStudent( aStudents );
                             var grades       = await aGradeAPI.APIBase.GetGradesAsync( aLoginCredentials , firstStudent );
 
-                            return new StudentMasterDetailPage( aGradeAPI , aLoginCredentials , aStudents , grades );
+                            return new StudentMasterDetailPage( aGradeAPI , aLoginCredentials , aStudents , grades , null );
                         }
                         break;
 

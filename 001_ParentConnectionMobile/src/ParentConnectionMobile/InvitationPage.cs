@@ -125,7 +125,7 @@ namespace ParentConnectionMobile
 				emailCell.Tapped	+= ( source , args ) =>
 					{
 						// The null recipient leaves the address for the user to enter.
-						p_messaging.SendEmail( this , null , InvitationMessages.GetMessageSubject() , InvitationMessages.GetMessageBody() );
+						p_messaging.SendEmail( this , null , InvitationMessages.GetMessageSubject() , InvitationMessages.GetMessageBody() , false );
 					};
 				imageSource.Add( emailCell );
 			}

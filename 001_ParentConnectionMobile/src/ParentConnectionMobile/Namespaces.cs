@@ -19,3 +19,7 @@ namespace Telranix.XLabsExtensions
 namespace ParentConnectionMobile.Pages
 {
 }
+
+namespace ParentConnectionMobile.MobileUI
+{
+}

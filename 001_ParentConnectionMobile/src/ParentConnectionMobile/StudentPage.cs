@@ -124,7 +124,8 @@ namespace ParentConnectionMobile
         }
         private void InitInvitations()
         {
-
+            InvitationPage invitationPage = new InvitationPage();
+            AddChild(invitationPage);
         }
 
         /// <summary>

@@ -267,7 +267,7 @@ namespace ParentConnectionMobile
 							break;
 
 						case "Email link":
-							messaging.SendEmail(this, new string[0], "", url);
+							messaging.SendEmail(this, new string[0], "", url, false);
 							break;
 
 						case "Text link":
