@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using ParentConnectionMobile;
+using StandIn.Phone;
+using Telranix.Grades;
+using Xamarin.Forms;
+using Xunit;
+
+namespace ParentConnectionMobile.Tests
+{
+    /// <summary>
+    /// The app started as the phone stand-in starts it, against the stand-in district service.
+    /// Xamarin.Forms keeps one platform and one application per process, so there is one phone.
+    /// </summary>
+    public sealed class PhoneFixture : IAsyncLifetime
+    {
+        public StandInServer Server { get; } = new StandInServer();
+        public Phone Phone { get; private set; }
+        public string DataFolder { get; } = Path.Combine(Path.GetTempPath(), "pcm-phone-" + Guid.NewGuid().ToString("N"));
+        public List<string> Screens { get; } = new List<string>();
+
+        public async Task InitializeAsync()
+        {
+            await Server.InitializeAsync();
+            Environment.SetEnvironmentVariable("DISTRICT_SITE_ROOT", Server.SiteRoot);
+            Phone.Output = _ => { };
+            Phone = await Phone.StartAsync(new PhoneOptions { DataFolder = DataFolder }, () =>
+            {
+                var app = new App();
+                Screens.Add(app.MainPage.GetType().Name);
+                return app;
+            });
+            Phone.ScreenChanged = screen => { lock (Screens) Screens.Add(screen); };
+        }
+
+        public Task DisposeAsync()
+        {
+            Phone.MainThread.Stop();
+            return Server.DisposeAsync();
+        }
+
+        public Task<T> OnMainThreadAsync<T>(Func<T> work)
+        {
+            T result = default;
+            return Phone.MainThread.InvokeAsync(() => { result = work(); }).ContinueWith(t => { t.Wait(); return result; });
+        }
+    }
+
+    [CollectionDefinition("Phone")]
+    public class PhoneCollection : ICollectionFixture<PhoneFixture>
+    {
+    }
+
+    [Collection("Phone")]
+    public class PhoneTests
+    {
+        private readonly PhoneFixture p_phone;
+
+        public PhoneTests(PhoneFixture phone)
+        {
+            p_phone = phone;
+        }
+
+        [Fact]
+        public async Task StartShowsTheLoadingPageThenSignIn()
+        {
+            var screen = await p_phone.Phone.WaitForAsync(s => s.Contains("[Username: ]"));
+            Assert.Equal("LogoLoadingPage", p_phone.Screens[0]);
+            Assert.Contains("[Password: ]", screen);
+            Assert.IsType<LogoNavigationPage>(await p_phone.OnMainThreadAsync(() => Application.Current.MainPage));
+        }
+
+        [Fact]
+        public async Task DeviceIdPreferencesAndAccountsSurviveARestart()
+        {
+            var districts = new Districts();
+            await districts.LoadDistrictsAsync(p_phone.Server.NewClient());
+            var (deviceId, saved) = await p_phone.OnMainThreadAsync(() =>
+            {
+                UserPrefs.SetValue("LastUserId", "someone");
+                var credentials = new LoginCredentialsCollection(districts);
+                credentials.Add(new LoginCredentials(credentials, districts[0].Urls[0], "mgarcia", "Riverbend1!", "", ""));
+                AccountUtilities.SaveCredentials(credentials);
+                return (Config.GetDeviceId(), credentials[0].UserId);
+            });
+
+            Phone.RegisterServices(p_phone.DataFolder);
+            var (deviceIdAfter, lastUser, loaded) = await p_phone.OnMainThreadAsync(() =>
+                (Config.GetDeviceId(), UserPrefs.GetValue("LastUserId"), AccountUtilities.LoadCredentials(districts)));
+
+            Assert.Equal(deviceId, deviceIdAfter);
+            Assert.Equal("someone", lastUser);
+            Assert.Equal(saved, loaded.Single().UserId);
+            Assert.Equal("Riverbend1!", loaded.Single().Password);
+        }
+
+        [Fact]
+        public async Task APIClientCarriesTheDeviceAndLoadsDistricts()
+        {
+            var client = await p_phone.OnMainThreadAsync(() => Config.GetAPIClient());
+
+            Assert.StartsWith("Telranix (OS=Android;Idiom=Phone;Version=1.0;BaseVersion=1.6.4;AppId=com.example.district;Width=1080;Height=1920;Scale=3;", client.UserAgent);
+            Assert.EndsWith("OSVersion=13;Device=Phone stand-in;Manufacturer=Stand-in;)", client.UserAgent);
+            Assert.Equal("en-US", client.Language);
+            var districts = new Districts();
+            await districts.LoadDistrictsAsync(client);
+            Assert.Equal(3, districts.Count);
+        }
+
+        [Fact]
+        public async Task NotificationTokenSubscribesOnce()
+        {
+            await p_phone.OnMainThreadAsync(() => Config.GetAPIClient());
+            var before = p_phone.Server.Service.Hits.GetValueOrDefault("/api/ManageNotifications");
+
+            await p_phone.OnMainThreadAsync(() => Config.NotificationToken = "token-1");
+            await p_phone.OnMainThreadAsync(() => Config.NotificationToken = "token-1");
+            await Task.Delay(500);
+
+            Assert.Equal(before + 1, p_phone.Server.Service.Hits.GetValueOrDefault("/api/ManageNotifications"));
+            Assert.Contains("com.example.district||false|token-1", p_phone.Server.Service.Subscriptions.Keys);
+        }
+    }
+}
