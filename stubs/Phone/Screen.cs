@@ -190,6 +190,8 @@ namespace StandIn.Phone
         private void List(int depth, ListView list)
         {
             var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            if (list.Header is View header)
+                Element(depth, header);
             if (list.IsGroupingEnabled)
             {
                 for (int g = 0; g < items.Count; g++)
@@ -214,6 +216,8 @@ namespace StandIn.Phone
                     Cell(depth, cell, () => { list.NotifyRowTapped(index, cell); return Task.CompletedTask; });
                 }
             }
+            if (list.Footer is View footer)
+                Element(depth, footer);
         }
 
         private void Cell(int depth, Cell cell, Func<Task> tap)

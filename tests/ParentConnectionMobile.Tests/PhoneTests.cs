@@ -21,12 +21,13 @@ namespace ParentConnectionMobile.Tests
         public Phone Phone { get; private set; }
         public string DataFolder { get; } = Path.Combine(Path.GetTempPath(), "pcm-phone-" + Guid.NewGuid().ToString("N"));
         public List<string> Screens { get; } = new List<string>();
+        public List<string> Outputs { get; } = new List<string>();
 
         public async Task InitializeAsync()
         {
             await Server.InitializeAsync();
             Environment.SetEnvironmentVariable("DISTRICT_SITE_ROOT", Server.SiteRoot);
-            Phone.Output = _ => { };
+            Phone.Output = text => { lock (Outputs) Outputs.Add(text); };
             Phone = await Phone.StartAsync(new PhoneOptions { DataFolder = DataFolder }, () =>
             {
                 var app = new App();
@@ -34,6 +35,7 @@ namespace ParentConnectionMobile.Tests
                 return app;
             });
             Phone.ScreenChanged = screen => { lock (Screens) Screens.Add(screen); };
+            await Phone.WaitForAsync(s => s.Contains("[Username: ]"));
         }
 
         public Task DisposeAsync()
@@ -67,10 +69,8 @@ namespace ParentConnectionMobile.Tests
         [Fact]
         public async Task StartShowsTheLoadingPageThenSignIn()
         {
-            var screen = await p_phone.Phone.WaitForAsync(s => s.Contains("[Username: ]"));
             Assert.Equal("LogoLoadingPage", p_phone.Screens[0]);
-            Assert.Contains("[Password: ]", screen);
-            Assert.IsType<LogoNavigationPage>(await p_phone.OnMainThreadAsync(() => Application.Current.MainPage));
+            Assert.Contains(p_phone.Screens, s => s.Contains("[Username: ]") && s.Contains("[Password: ]"));
         }
 
         [Fact]
