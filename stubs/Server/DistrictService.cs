@@ -25,6 +25,9 @@ namespace StandIn.Server
 
         public JsonObject Data { get; }
 
+        /// <summary>False takes the grade portals down: their connections are dropped.</summary>
+        public bool PortalsAvailable { get; set; } = true;
+
         public DistrictService(string dataPath)
         {
             Data = JsonNode.Parse(File.ReadAllText(dataPath ?? Path.Combine(AppContext.BaseDirectory, "data.json"))).AsObject();
@@ -42,6 +45,16 @@ namespace StandIn.Server
 
         private void Map(WebApplication app)
         {
+            app.Use(async (http, next) =>
+            {
+                if (!PortalsAvailable && !http.Request.Path.StartsWithSegments("/api"))
+                {
+                    http.Abort();
+                    return;
+                }
+                await next();
+            });
+
             var api = app.MapGroup("/api");
             api.AddEndpointFilter(async (context, next) =>
             {

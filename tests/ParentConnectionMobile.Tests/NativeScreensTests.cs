@@ -91,7 +91,10 @@ namespace ParentConnectionMobile.Tests
             await TypeAsync("search ", "river");
             var picker = await Phone.WaitForAsync(s => !s.Contains("Lone Pine"));
             Assert.Contains("row Riverbend ISD", picker);
-            await TapAsync("row Riverbend ISD", "toolbar Sign In");
+            p_phone.Server.Service.PortalsAvailable = false;
+            await TapAsync("row Riverbend ISD", "GradeSpeed is currently unavailable.");
+            p_phone.Server.Service.PortalsAvailable = true;
+            await TapAsync("[Try Again]", "toolbar Sign In");
 
             await TapAsync("toolbar Sign In", "== Login Failed ==");
             await TapAsync("[OK]", "[Username: ]");
