@@ -20,6 +20,3 @@ namespace ParentConnectionMobile.Pages
 {
 }
 
-namespace ParentConnectionMobile.MobileUI
-{
-}

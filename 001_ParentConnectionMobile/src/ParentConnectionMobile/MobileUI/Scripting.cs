@@ -1,0 +1,63 @@
+using System;
+using System.Threading.Tasks;
+using Jint;
+using Jint.Native;
+
+namespace ParentConnectionMobile.MobileUI
+{
+	/// <summary>
+	/// The scripts of a context's pages (onClick, onSubmit, lifecycle scripts), run in one Jint
+	/// engine per context, with sender, e and context visible to them.
+	/// </summary>
+	public class Scripting
+	{
+		readonly Context p_context;
+		Engine p_engine;
+
+		public Scripting(Context context)
+		{
+			p_context = context;
+		}
+
+		Engine Engine
+		{
+			get
+			{
+				if (p_engine == null)
+				{
+					p_engine = new Engine();
+					p_engine.SetValue("context", p_context);
+				}
+				return p_engine;
+			}
+		}
+
+		public void ExecuteScript(string script, object sender, object e)
+		{
+			EvaluateScript(script, sender, e);
+		}
+
+		/// <summary>The script's completion value as a .NET object; null for an empty script.</summary>
+		public object EvaluateScript(string script, object sender, object e)
+		{
+			if (string.IsNullOrWhiteSpace(script))
+				return null;
+
+			var engine = Engine;
+			engine.SetValue("sender", sender);
+			engine.SetValue("e", e);
+			return engine.Execute(script).GetCompletionValue().ToObject();
+		}
+
+		/// <summary>
+		/// Runs the element's onClick script; unless it gives false, navigates to its href.
+		/// </summary>
+		public async void ProcessElementClick(Context context, string href, string hrefTarget, string onClick, object sender)
+		{
+			if (!string.IsNullOrWhiteSpace(onClick) && false.Equals(EvaluateScript(onClick, sender, null)))
+				return;
+			if (!string.IsNullOrEmpty(href))
+				await Navigation.TapNavigateAsync(context, href, hrefTarget);
+		}
+	}
+}
