@@ -76,6 +76,13 @@ namespace StandIn.Phone
                 dialog.Buttons.AddRange(new[] { sheet.Destruction }.Concat(sheet.Buttons ?? new string[0]).Concat(new[] { sheet.Cancel }).Where(b => b != null));
                 phone.Screen.Dialog = dialog;
             });
+            MessagingCenter.Subscribe<Page, PromptArguments>(phone, Page.PromptSignalName, (page, prompt) =>
+            {
+                var dialog = new Dialog { Title = prompt.Title, Message = prompt.Message, Choose = button => prompt.SetResult(button == prompt.Accept ? phone.Screen.DialogText : null) };
+                dialog.Buttons.AddRange(new[] { prompt.Cancel, prompt.Accept });
+                dialog.Typable = true;
+                phone.Screen.Dialog = dialog;
+            });
             phone.MainThread.Idle = phone.OnIdle;
             await phone.MainThread.InvokeAsync(() =>
             {

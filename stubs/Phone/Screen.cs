@@ -18,6 +18,8 @@ namespace StandIn.Phone
         public string Message { get; set; }
         public List<string> Buttons { get; } = new List<string>();
         public Action<string> Choose { get; set; }
+        /// <summary>A prompt: it has a text field before its buttons.</summary>
+        public bool Typable { get; set; }
     }
 
     public class Screen
@@ -28,6 +30,9 @@ namespace StandIn.Phone
 
         /// <summary>An alert or action sheet the app is waiting on; it covers the page until answered.</summary>
         public Dialog Dialog { get; set; }
+
+        /// <summary>What was typed into the prompt on screen.</summary>
+        public string DialogText { get; private set; }
 
         /// <summary>The page on top: the last modal page, else the main page, into its containers.</summary>
         public static Page CurrentPage(Application app, bool menu = false)
@@ -70,8 +75,10 @@ namespace StandIn.Phone
                 Line(0, "== " + dialog.Title + " ==");
                 if (!string.IsNullOrEmpty(dialog.Message))
                     Line(1, dialog.Message);
+                if (dialog.Typable)
+                    Typable(1, "[answer: " + DialogText + "]", value => DialogText = value);
                 foreach (var button in dialog.Buttons)
-                    Touchable(1, "[" + button + "]", () => { Dialog = null; dialog.Choose(button); return Task.CompletedTask; });
+                    Touchable(1, "[" + button + "]", () => { Dialog = null; dialog.Choose(button); DialogText = null; return Task.CompletedTask; });
                 return p_text.ToString();
             }
             var page = CurrentPage(app);
@@ -150,7 +157,7 @@ namespace StandIn.Phone
                     Touchable(depth, "[" + button.Text + "]" + (button.IsEnabled ? "" : " (disabled)"), () => { ((IButtonController)button).SendClicked(); return Task.CompletedTask; });
                     return;
                 case Entry entry:
-                    Typable(depth, "[" + entry.Placeholder + ": " + (entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "****" : entry.Text) + "]", value => { entry.Text = value; ((IEntryController)entry).SendCompleted(); });
+                    Typable(depth, "[" + entry.Placeholder + ": " + (entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "****" : entry.Text) + "]", value => entry.Text = value);
                     return;
                 case Editor editor:
                     Typable(depth, "[" + editor.Placeholder + ": " + editor.Text + "]", value => editor.Text = value);

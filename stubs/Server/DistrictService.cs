@@ -78,9 +78,102 @@ namespace StandIn.Server
                 return Results.Text("OK");
             });
 
+            api.MapGet("/GetCachedAppInstances", (HttpContext http) => Cached(http, new JsonArray(Data["appinstances"].AsArray().Select(i => (JsonNode)AppInstance(i)).ToArray())));
+            api.MapGet("/GetAppInstance", (string code) =>
+            {
+                var instance = Data["appinstances"].AsArray().FirstOrDefault(i => string.Equals((string)i["code"], code, StringComparison.OrdinalIgnoreCase));
+                return Results.Text(instance == null ? "null" : AppInstance(instance).ToJsonString(), "application/json");
+            });
+            api.MapGet("/GetBrandedGradeInfo", (HttpContext http, string district) => Cached(http, BrandedGradeInfo(http.Request, district)));
+
             GradeSpeedPortal.Map(app, new Portal(this, "gradespeed/", "GradeSpeedSession"));
             TxConnectPortal.Map(app, new Portal(this, "txconnect/", "TxConnectSession"));
             SkywardPortal.Map(app, new Portal(this, "skyward/", "SkywardSession"));
+        }
+
+        private JsonObject District(string key)
+        {
+            return Data["districts"].AsArray().First(d => (string)d["key"] == key).AsObject();
+        }
+
+        private static JsonArray Coords(JsonObject district)
+        {
+            return new JsonArray(district["coords"].AsArray().Select(c => (JsonNode)new JsonObject
+            {
+                ["Latitude"] = (double)c[0],
+                ["Longitude"] = (double)c[1],
+            }).ToArray());
+        }
+
+        /// <summary>An organization as the app's AppInstance reads it, placed where its district is.</summary>
+        private JsonObject AppInstance(JsonNode instance)
+        {
+            return new JsonObject
+            {
+                ["AppName"] = (string)instance["appName"],
+                ["Code"] = (string)instance["code"],
+                ["Coords"] = Coords(District((string)instance["district"])),
+                ["HeaderFooterColor"] = (string)instance["headerFooterColor"],
+                ["HeaderTextColor"] = (string)instance["headerTextColor"],
+                ["HighlightColor"] = (string)instance["highlightColor"],
+                ["StartHref"] = (string)instance["startHref"],
+            };
+        }
+
+        /// <summary>
+        /// A district with its portal urls, in the shape GradeInfoBase reads; the urls are made
+        /// absolute on this server.
+        /// </summary>
+        private static JsonObject GradeInfo(HttpRequest request, JsonObject district, string title)
+        {
+            var root = new Uri($"{request.Scheme}://{request.Host}/");
+            return new JsonObject
+            {
+                ["Title"] = title,
+                ["DistrictName"] = (string)district["name"],
+                ["DistrictKey"] = (string)district["key"],
+                ["DistrictId"] = (string)district["id"],
+                ["OpenEnrollment"] = (bool)district["openenrollment"],
+                ["Urls"] = new JsonArray(district["urls"].AsArray().Select(u => (JsonNode)new JsonObject
+                {
+                    ["Name"] = (string)u["name"],
+                    ["Key"] = (string)u["key"],
+                    ["LoginType"] = (int)u["logintype"],
+                    ["APIClassName"] = (string)u["apiclassname"],
+                    ["Url"] = new Uri(root, (string)u["url"]).AbsoluteUri,
+                }).ToArray()),
+            };
+        }
+
+        /// <summary>
+        /// The branded grades start of a district (the data file's branded one when none is asked
+        /// for): its title and colours, and the test district whose accounts sign in elsewhere.
+        /// </summary>
+        private JsonObject BrandedGradeInfo(HttpRequest request, string key)
+        {
+            var branded = Data["branded"];
+            var district = District(key ?? (string)branded["district"]);
+            var info = GradeInfo(request, district, key == null || key == (string)branded["district"] ? (string)branded["title"] : "E-notes for " + (string)district["name"]);
+            foreach (var colour in new[] { "HighlightColor", "StudentHeaderBackgroundColor", "StudentHeaderTextColor", "LoginMessageTextColor", "TextColor", "DetailTextColor", "EmailLinkTextColor", "ValueTextColor" })
+                info[colour] = (string)branded[char.ToLower(colour[0]) + colour.Substring(1)];
+            var test = branded["testDistrict"];
+            if (test != null)
+            {
+                var testInfo = GradeInfo(request, District((string)test["district"]), null);
+                testInfo["Schools"] = new JsonArray(test["schools"].AsArray().Select(s => (JsonNode)new JsonObject
+                {
+                    ["Name"] = (string)s["name"],
+                    ["SchoolId"] = (string)s["schoolId"],
+                    ["AltNames"] = new JsonArray(s["altNames"].AsArray().Select(n => (JsonNode)(string)n).ToArray()),
+                }).ToArray());
+                testInfo["Accounts"] = new JsonArray(test["accounts"].AsArray().Select(a => (JsonNode)new JsonObject
+                {
+                    ["Username"] = (string)a["username"],
+                    ["Password"] = (string)a["password"],
+                }).ToArray());
+                info["TestDistrict"] = testInfo;
+            }
+            return info;
         }
 
         /// <summary>
@@ -111,11 +204,7 @@ namespace StandIn.Server
                     ["districtkey"] = (string)d["key"],
                     ["districtid"] = (string)d["id"],
                     ["openenrollment"] = (bool)d["openenrollment"],
-                    ["coords"] = new JsonArray(d["coords"].AsArray().Select(c => (JsonNode)new JsonObject
-                    {
-                        ["Latitude"] = (double)c[0],
-                        ["Longitude"] = (double)c[1],
-                    }).ToArray()),
+                    ["coords"] = Coords(d.AsObject()),
                     ["urls"] = urls,
                 });
             }

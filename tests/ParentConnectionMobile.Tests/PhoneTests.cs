@@ -121,7 +121,7 @@ namespace ParentConnectionMobile.Tests
             await Task.Delay(500);
 
             Assert.Equal(before + 1, p_phone.Server.Service.Hits.GetValueOrDefault("/api/ManageNotifications"));
-            Assert.Contains("com.example.district||false|token-1", p_phone.Server.Service.Subscriptions.Keys);
+            Assert.Contains("com.example.district|" + Config.OrganizationCode + "|false|token-1", p_phone.Server.Service.Subscriptions.Keys);
         }
     }
 }

@@ -30,11 +30,15 @@ namespace ParentConnectionMobile
 		}
 
 		/// <summary>
-		/// The multi-district and branded district starts go through the server-driven part, which
-		/// is not written yet, so every build flag starts with the grades main page for now.
+		/// Config's build flags choose the start: the organization list for a multi-district app,
+		/// the branded grades page for a district's own app, else the grades main page.
 		/// </summary>
 		static Task<Page> LoadFirstPageAsync()
 		{
+			if (Config.IsMultiDistrictApp)
+				return MobileUI.Navigation.GetPageAsync(new MobileUI.Context(Config.GetAPIClient(), "", null), "organizations:");
+			if (Config.IsBrandedDistrictApp)
+				return MobileUI.Navigation.GetPageAsync(new MobileUI.Context(Config.GetAPIClient(), "", null), "branded:GetBrandedGradeInfo");
 			return new GradesMainPage(Config.GetAPIClient()).GetMainPageAsync();
 		}
 

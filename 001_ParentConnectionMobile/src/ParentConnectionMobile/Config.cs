@@ -37,9 +37,9 @@ namespace ParentConnectionMobile
 
 
         // If your app is a district branded app, set this to true
-        public const bool IsBrandedDistrictApp = true;
+        public static bool IsBrandedDistrictApp = true;
         // You can have multiple districts sharing one built package by setting the next line to true
-        public const bool IsMultiDistrictApp = false;
+        public static bool IsMultiDistrictApp = false;
 
         // Package names
         public const string AndroidAppId = "com.example.district";

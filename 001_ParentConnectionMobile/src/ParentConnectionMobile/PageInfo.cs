@@ -129,16 +129,15 @@ namespace ParentConnectionMobile
 				try
 				{
 					if (!String.IsNullOrEmpty (pv.Name) && !String.IsNullOrEmpty (pv.Value)) {
-						// These cases compare names with exact casing, while names that come from
-						// the JSON constructor are lower case; anything that does not match falls
-						// through to context properties.
-						switch (pv.Name) {
-						case "Title":
+						// Names from the JSON constructor are lower case, so they are compared in
+						// lower case; anything else goes to context properties.
+						switch (pv.Name.ToLower ()) {
+						case "title":
 							if (page != null) {
 								page.Title = pv.Value;
 							}
 							break;
-						case "BackgroundColor":
+						case "backgroundcolor":
 							if (page != null) {
 								page.BackgroundColor = Color.FromHex (pv.Value);
 							}

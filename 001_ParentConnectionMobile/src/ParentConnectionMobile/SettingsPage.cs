@@ -40,11 +40,11 @@ namespace ParentConnectionMobile
                 // A single-space header gives each group a visual gap without a visible caption.
                 TableSection section = new TableSection(" ");
 
-                section.Add(TypeDetailCell("Version", "1.0", null));
+                section.Add(TypeDetailCell("Version", Config.Version, null));
 
                 // A support row is added only when its contact string is non-empty, so with empty
                 // strings the section holds just the version row.
-                string supportEmail = "";
+                string supportEmail = Config.SupportEmail;
                 if (!string.IsNullOrEmpty(supportEmail))
                     section.Add(TypeDetailCell("Support", supportEmail,
                         async delegate
@@ -54,7 +54,7 @@ namespace ParentConnectionMobile
                             await p_context.TapNavigateAsync("mailto:" + supportEmail);
                         }));
 
-                string supportWebsite = "";
+                string supportWebsite = Config.SupportWebsite;
                 if (!string.IsNullOrEmpty(supportWebsite))
                     section.Add(TypeDetailCell("Support", supportWebsite,
                         delegate
@@ -65,7 +65,7 @@ namespace ParentConnectionMobile
                             launcher.OpenURL(supportWebsite);
                         }));
 
-                string supportPhone = "";
+                string supportPhone = Config.SupportPhone;
                 if (!string.IsNullOrEmpty(supportPhone))
                     section.Add(TypeDetailCell("Support", supportPhone,
                         async delegate

@@ -1,0 +1,174 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using ParentConnectionMobile.MobileUI;
+using StandIn.Phone;
+using Telranix.Grades;
+using Xunit;
+
+namespace ParentConnectionMobile.Tests
+{
+    /// <summary>
+    /// The server-driven starts and routes, opened as App opens them and driven through the phone.
+    /// </summary>
+    [Collection("Phone")]
+    public class ServerDrivenTests
+    {
+        private readonly PhoneFixture p_phone;
+        private Phone Phone => p_phone.Phone;
+
+        public ServerDrivenTests(PhoneFixture phone)
+        {
+            p_phone = phone;
+        }
+
+        /// <summary>Opens an href as the app's first page, with no saved account.</summary>
+        private async Task<string> OpenAsync(string href, string shows)
+        {
+            await Phone.MainThread.InvokeAsync(async () =>
+            {
+                Phone.Screen.Dialog = null;
+                var app = Xamarin.Forms.Application.Current;
+                while (app.MainPage.Navigation.ModalStack.Count > 0)
+                    await app.MainPage.Navigation.PopModalAsync();
+                app.MainPage = new LoadingPage();
+                AccountUtilities.ClearCredentials();
+                MobileUI.Navigation.Navigating = false;
+                App.ReplaceMainPage(await MobileUI.Navigation.GetPageAsync(new Context(Config.GetAPIClient(), "", null), href));
+            });
+            return await Phone.WaitForAsync(s => s.Contains(shows));
+        }
+
+        private async Task<string> TapAsync(string element, string shows)
+        {
+            await CommandAsync(") " + element, "tap ", "");
+            return await Phone.WaitForAsync(s => s.Contains(shows));
+        }
+
+        private Task TypeAsync(string field, string text)
+        {
+            return CommandAsync("[" + field + ":", "type ", " " + text);
+        }
+
+        private async Task CommandAsync(string shows, string command, string rest)
+        {
+            for (int tries = 0; ; tries++)
+            {
+                var line = (await Phone.WaitForAsync(s => s.Contains(shows))).Split('\n').First(l => l.Contains(shows));
+                if (await Phone.CommandAsync(command + line.Trim().Split(')')[0] + rest))
+                    return;
+                Assert.True(tries < 20, "Nothing to " + command + "at " + shows);
+                await Task.Delay(100);
+            }
+        }
+
+        private bool Printed(string text)
+        {
+            lock (p_phone.Outputs)
+                return p_phone.Outputs.Any(o => o.Contains(text));
+        }
+
+        [Fact]
+        public async Task BrandedStartSignsInListsStudentsAndManagesAccounts()
+        {
+            await OpenAsync("branded:GetBrandedGradeInfo", "== E-notes for Riverbend ISD ==");
+            Assert.Equal("#1f6f3f", AppStyle.HighlightColor);
+            await TypeAsync("Username", "mgarcia");
+            await TypeAsync("Password", "Riverbend1!");
+            await TapAsync("toolbar Sign In", "-- Account: mgarcia --");
+            await TapAsync("row Garcia, Mateo", "tab Grades (selected)");
+            await Phone.WaitForAsync(s => s.Contains("Riverbend Middle School"));
+            Assert.True(await Phone.CommandAsync("back"));
+
+            await TapAsync("toolbar Settings", "row Manage Account | mgarcia");
+            await TapAsync("row Add account", "[Username: ]");
+            await TypeAsync("Username", "jlee");
+            await TypeAsync("Password", "Lee-2026");
+            await TapAsync("toolbar Sign In", "row Manage Account | jlee");
+            Assert.True(await Phone.CommandAsync("back"));
+            await Phone.WaitForAsync(s => s.Contains("-- Account: jlee --") && s.Contains("-- Account: mgarcia --"));
+        }
+
+        [Fact]
+        public async Task OrganizationListOpensTheChosenOrganization()
+        {
+            var screen = await OpenAsync("organizations:", "row Lone Pine Academy");
+            Assert.Contains("row Riverbend ISD", screen);
+            await TypeAsync("search ", "cedar");
+            await Phone.WaitForAsync(s => !s.Contains("row Lone Pine Academy"));
+            await TapAsync("row Cedar Hills CISD", "E-notes for Cedar Hills CISD (North)");
+            Assert.Equal("CEDAR", Config.OrganizationCode);
+
+            await Phone.MainThread.InvokeAsync(() => Config.NotificationToken = "organization-token");
+            await Phone.WaitForAsync(_ => p_phone.Server.Service.Subscriptions.ContainsKey("com.example.district|CEDAR|false|organization-token"));
+
+            await OpenAsync("organizations:?code=PINE", "E-notes for Lone Pine Academy");
+            await OpenAsync("organizations:?code=NOPE", "row Lone Pine Academy");
+        }
+
+        [Fact]
+        public async Task SettingsShowsVersionClearsCacheAndEntersCodes()
+        {
+            var screen = await OpenAsync("settings:", "Version");
+            Assert.Contains("1.0", screen);
+
+            var client = await p_phone.OnMainThreadAsync(() => Config.GetAPIClient());
+            await client.GetAsync("GetCachedDistricts");
+            var hits = p_phone.Server.Service.Hits["/api/GetCachedDistricts"];
+            await client.GetAsync("GetCachedDistricts");
+            Assert.Equal(hits, p_phone.Server.Service.Hits["/api/GetCachedDistricts"]);
+            await TapAsync("row Clear Cache", "Version");
+            await Phone.WaitForAsync(_ => System.IO.Directory.GetFiles(Config.GetCachePath(), "*", System.IO.SearchOption.AllDirectories).Length == 0);
+            await client.GetAsync("GetCachedDistricts");
+            Assert.Equal(hits + 1, p_phone.Server.Service.Hits["/api/GetCachedDistricts"]);
+
+            await TapAsync("row Enter Code", "== Enter Code ==");
+            await TypeAsync("answer", "NOPE");
+            await TapAsync("[OK]", "The code NOPE was not found.");
+            await TapAsync("[OK]", "row Enter Code");
+            await TapAsync("row Enter Code", "== Enter Code ==");
+            await TypeAsync("answer", "PINE");
+            await TapAsync("[OK]", "E-notes for Lone Pine Academy");
+        }
+
+        [Fact]
+        public async Task PageInfoReachesThePageAndItsNavigationBar()
+        {
+            await Phone.MainThread.InvokeAsync(() =>
+            {
+                var page = new Xamarin.Forms.ContentPage();
+                var context = new Context(Config.GetAPIClient(), "", new Xamarin.Forms.NavigationPage(page)) { Page = page };
+                new PageInfo(JObject.Parse("{\"Title\":\"Hello\",\"BackgroundColor\":\"#102030\",\"BarBackgroundColor\":\"#405060\",\"HasBackButton\":\"false\"}")).SetPageInfo(context);
+
+                Assert.Equal("Hello", page.Title);
+                Assert.Equal(Xamarin.Forms.Color.FromHex("#102030"), page.BackgroundColor);
+                Assert.Equal(Xamarin.Forms.Color.FromHex("#405060"), context.NavigationPage.BarBackgroundColor);
+                Assert.False(Xamarin.Forms.NavigationPage.GetHasBackButton(page));
+            });
+        }
+
+        [Fact]
+        public async Task NavigationRoutesHrefsAndIgnoresTapsWhileNavigating()
+        {
+            await OpenAsync("settings:", "Version");
+            var context = new Context(await p_phone.OnMainThreadAsync(() => Config.GetAPIClient()), "", null);
+            await Phone.MainThread.InvokeAsync(async () =>
+            {
+                context.Page = Xamarin.Forms.Application.Current.MainPage;
+                await MobileUI.Navigation.TapNavigateAsync(context, "mailto:office@riverbend.example", "");
+                await MobileUI.Navigation.TapNavigateAsync(context, "tel:555-0100", "");
+                MobileUI.Navigation.Navigating = true;
+                await MobileUI.Navigation.TapNavigateAsync(context, "organizations:", "");
+                MobileUI.Navigation.Navigating = false;
+            });
+            Assert.True(Printed("[phone sends e-mail] to: office@riverbend.example"));
+            Assert.True(Printed("[phone calls] 555-0100"));
+            Assert.Contains("Version", await Phone.ReadScreenAsync());
+
+            await Phone.MainThread.InvokeAsync(() => MobileUI.Navigation.TapNavigateAsync(context, "organizations:", ""));
+            await Phone.WaitForAsync(s => s.Contains("row Lone Pine Academy"));
+        }
+    }
+}
