@@ -32,15 +32,10 @@ namespace ParentConnectionMobile.Tests
         {
             var districts = new Districts();
             await districts.LoadDistrictsAsync(p_phone.Server.NewClient());
-            await Phone.MainThread.InvokeAsync(async () =>
+            await p_phone.ShowFirstPageAsync(() =>
             {
-                Phone.Screen.Dialog = null;
-                var app = Xamarin.Forms.Application.Current;
-                while (app.MainPage.Navigation.ModalStack.Count > 0)
-                    await app.MainPage.Navigation.PopModalAsync();
-                app.MainPage = new LoadingPage();
-                UserPrefs.SetValue("DistrictKey", accounts.Length > 0 ? "riverbend" : "");
                 var lastUser = accounts.Length > 0 ? "riverbend|riverbend-gs|" + accounts[0].User : "";
+                UserPrefs.SetValue("DistrictKey", accounts.Length > 0 ? "riverbend" : "");
                 UserPrefs.SetValue("LastUserId", lastUser);
                 UserPrefs.SetValue("LastStudent-" + lastUser, lastStudent);
                 UserPrefs.SetValue("LastStudentPage", lastPage);
@@ -48,63 +43,33 @@ namespace ParentConnectionMobile.Tests
                 foreach (var (user, password) in accounts)
                     credentials.Add(new LoginCredentials(credentials, districts.GetDistrict("riverbend").Urls[0], user, password, "", ""));
                 AccountUtilities.SaveCredentials(credentials);
-                App.ReplaceMainPage(await new GradesMainPage(Config.GetAPIClient()).GetMainPageAsync());
+                return new GradesMainPage(Config.GetAPIClient()).GetMainPageAsync();
             });
             return await Phone.WaitForAsync(s => s.Contains(shows));
-        }
-
-        private async Task<string> TapAsync(string element, string shows)
-        {
-            await CommandAsync(") " + element, "tap ", "");
-            return await Phone.WaitForAsync(s => s.Contains(shows));
-        }
-
-        private Task TypeAsync(string field, string text)
-        {
-            return CommandAsync("[" + field + ":", "type ", " " + text);
-        }
-
-        /// <summary>Runs the command on the numbered line showing the text, once the screen holds still.</summary>
-        private async Task CommandAsync(string shows, string command, string rest)
-        {
-            for (int tries = 0; ; tries++)
-            {
-                var line = (await Phone.WaitForAsync(s => s.Contains(shows))).Split('\n').First(l => l.Contains(shows));
-                if (await Phone.CommandAsync(command + line.Trim().Split(')')[0] + rest))
-                    return;
-                Assert.True(tries < 20, "Nothing to " + command + "at " + shows);
-                await Task.Delay(100);
-            }
-        }
-
-        private bool Printed(string text)
-        {
-            lock (p_phone.Outputs)
-                return p_phone.Outputs.Any(o => o.Contains(text));
         }
 
         [Fact]
         public async Task SignInPicksTheDistrictAndShowsFailures()
         {
             await StartAsync("[Username: ]", "", "Grades");
-            await TapAsync("[tap]", "row Lone Pine Academy");
-            await TypeAsync("search ", "river");
+            await p_phone.TapAsync("[tap]", "row Lone Pine Academy");
+            await p_phone.TypeAsync("search ", "river");
             var picker = await Phone.WaitForAsync(s => !s.Contains("Lone Pine"));
             Assert.Contains("row Riverbend ISD", picker);
             p_phone.Server.Service.PortalsAvailable = false;
-            await TapAsync("row Riverbend ISD", "GradeSpeed is currently unavailable.");
+            await p_phone.TapAsync("row Riverbend ISD", "GradeSpeed is currently unavailable.");
             p_phone.Server.Service.PortalsAvailable = true;
-            await TapAsync("[Try Again]", "toolbar Sign In");
+            await p_phone.TapAsync("[Try Again]", "toolbar Sign In");
 
-            await TapAsync("toolbar Sign In", "== Login Failed ==");
-            await TapAsync("[OK]", "[Username: ]");
-            await TypeAsync("Username", "mgarcia");
-            await TypeAsync("Password", "wrong");
-            await TapAsync("toolbar Sign In", "Invalid username or password.");
-            await TapAsync("[OK]", "[Password: ****]");
+            await p_phone.TapAsync("toolbar Sign In", "== Login Failed ==");
+            await p_phone.TapAsync("[OK]", "[Username: ]");
+            await p_phone.TypeAsync("Username", "mgarcia");
+            await p_phone.TypeAsync("Password", "wrong");
+            await p_phone.TapAsync("toolbar Sign In", "Invalid username or password.");
+            await p_phone.TapAsync("[OK]", "[Password: ****]");
 
-            await TypeAsync("Password", "Riverbend1!");
-            await TapAsync("toolbar Sign In", "tab Grades (selected)");
+            await p_phone.TypeAsync("Password", "Riverbend1!");
+            await p_phone.TapAsync("toolbar Sign In", "tab Grades (selected)");
             await Phone.WaitForAsync(s => s.Contains("Garcia, Sofia"));
         }
 
@@ -113,26 +78,26 @@ namespace ParentConnectionMobile.Tests
         {
             await StartAsync("tab Grades (selected)", "", "Grades", ("mgarcia", "Riverbend1!"));
             Assert.True(await Phone.CommandAsync("menu"));
-            await TapAsync("row Garcia, Mateo", "Riverbend Middle School");
+            await p_phone.TapAsync("row Garcia, Mateo", "Riverbend Middle School");
 
             Assert.True(await Phone.CommandAsync("menu"));
-            await TapAsync("row Add another account", "Sign in with your GradeSpeed account.");
-            await TypeAsync("Username", "jlee");
-            await TypeAsync("Password", "Lee-2026");
-            await TapAsync("toolbar Sign In", "Lee, Hannah");
+            await p_phone.TapAsync("row Add another account", "Sign in with your GradeSpeed account.");
+            await p_phone.TypeAsync("Username", "jlee");
+            await p_phone.TypeAsync("Password", "Lee-2026");
+            await p_phone.TapAsync("toolbar Sign In", "Lee, Hannah");
 
             Assert.True(await Phone.CommandAsync("menu"));
             await Phone.WaitForAsync(s => s.Contains("row jlee"));
-            await TapAsync("row mgarcia", "Garcia, ");
+            await p_phone.TapAsync("row mgarcia", "Garcia, ");
             Assert.True(await Phone.CommandAsync("menu"));
-            await TapAsync("row mgarcia", "row Username | mgarcia");
-            await TapAsync("toolbar Sign Out", "Are you sure");
-            await TapAsync("[Sign Out]", "Lee, Hannah");
+            await p_phone.TapAsync("row mgarcia", "row Username | mgarcia");
+            await p_phone.TapAsync("toolbar Sign Out", "Are you sure");
+            await p_phone.TapAsync("[Sign Out]", "Lee, Hannah");
 
             Assert.True(await Phone.CommandAsync("menu"));
-            await TapAsync("row jlee", "row Username | jlee");
-            await TapAsync("toolbar Sign Out", "Are you sure");
-            await TapAsync("[Sign Out]", "[Username: ]");
+            await p_phone.TapAsync("row jlee", "row Username | jlee");
+            await p_phone.TapAsync("toolbar Sign Out", "Are you sure");
+            await p_phone.TapAsync("[Sign Out]", "[Username: ]");
         }
 
         [Fact]
@@ -141,21 +106,21 @@ namespace ParentConnectionMobile.Tests
             var screen = await StartAsync("3rd Grading Period", "", "Grades", ("mgarcia", "Riverbend1!"));
             Assert.Contains("row P1 | English 5 | Teacher: Smith, Janet | 89", screen);
 
-            screen = await TapAsync("row P1 | English 5 | Teacher: Smith, Janet | 89", "Book report");
+            screen = await p_phone.TapAsync("row P1 | English 5 | Teacher: Smith, Janet | 89", "Book report");
             Assert.Contains("-- Homework (30)", screen);
-            await TapAsync("[Teacher: Smith, Janet]", "Book report");
-            await Phone.WaitForAsync(_ => Printed("[phone sends e-mail] to: jsmith@riverbend.example"));
+            await p_phone.TapAsync("[Teacher: Smith, Janet]", "Book report");
+            await Phone.WaitForAsync(_ => p_phone.Printed("[phone sends e-mail] to: jsmith@riverbend.example"));
         }
 
         [Fact]
         public async Task AssignmentsAndAttendanceTabs()
         {
             await StartAsync("tab Grades (selected)", "", "Grades", ("mgarcia", "Riverbend1!"));
-            var screen = await TapAsync("tab Assignments", "row Book report");
+            var screen = await p_phone.TapAsync("tab Assignments", "row Book report");
             Assert.DoesNotContain("Unit 4 test", screen);
-            await TapAsync("[Upcoming]", "row Unit 4 test");
+            await p_phone.TapAsync("[Upcoming]", "row Unit 4 test");
 
-            screen = await TapAsync("tab Attendance", "Tardy");
+            screen = await p_phone.TapAsync("tab Attendance", "Tardy");
             Assert.Contains("Excused absence", screen);
         }
 
@@ -178,14 +143,14 @@ namespace ParentConnectionMobile.Tests
             File.WriteAllText(Path.Combine(p_phone.DataFolder, "contacts.json"),
                 "[{\"FirstName\":\"Ana\",\"LastName\":\"Lopez\",\"Phones\":[{\"Number\":\"555-0101\"}],\"Emails\":[{\"Address\":\"ana@example.org\"}]}]");
             await StartAsync("tab Invite", "", "Grades", ("mgarcia", "Riverbend1!"));
-            await TapAsync("tab Invite", "row Email");
+            await p_phone.TapAsync("tab Invite", "row Email");
 
-            await TapAsync("row Message", "row Email");
-            await Phone.WaitForAsync(_ => Printed("[phone sends text]"));
-            await TapAsync("row Contacts", "row Ana | Lopez");
-            await TapAsync("row Ana | Lopez", "[ana@example.org]");
-            await TapAsync("[ana@example.org]", "row Ana | Lopez");
-            await Phone.WaitForAsync(_ => Printed("[phone sends e-mail] to: ana@example.org"));
+            await p_phone.TapAsync("row Message", "row Email");
+            await Phone.WaitForAsync(_ => p_phone.Printed("[phone sends text]"));
+            await p_phone.TapAsync("row Contacts", "row Ana | Lopez");
+            await p_phone.TapAsync("row Ana | Lopez", "[ana@example.org]");
+            await p_phone.TapAsync("[ana@example.org]", "row Ana | Lopez");
+            await Phone.WaitForAsync(_ => p_phone.Printed("[phone sends e-mail] to: ana@example.org"));
         }
 
         [Fact]

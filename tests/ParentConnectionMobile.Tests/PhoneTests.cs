@@ -44,6 +44,56 @@ namespace ParentConnectionMobile.Tests
             return Server.DisposeAsync();
         }
 
+        /// <summary>
+        /// Puts a new first page in place, as the app's start does, after clearing what earlier
+        /// tests left open (dialogs, modal pages).
+        /// </summary>
+        public Task ShowFirstPageAsync(Func<Task<Xamarin.Forms.Page>> build)
+        {
+            return Phone.MainThread.InvokeAsync(async () =>
+            {
+                Phone.Screen.Dialog = null;
+                var app = Xamarin.Forms.Application.Current;
+                while (app.MainPage.Navigation.ModalStack.Count > 0)
+                    await app.MainPage.Navigation.PopModalAsync();
+                app.MainPage = new LoadingPage();
+                App.ReplaceMainPage(await build());
+            });
+        }
+
+        /// <summary>Touches the numbered element showing the text, then waits for the screen to show another.</summary>
+        public async Task<string> TapAsync(string element, string shows)
+        {
+            await CommandAsync(") " + element, "tap ", "");
+            return await Phone.WaitForAsync(s => s.Contains(shows));
+        }
+
+        /// <summary>Types into the field with that placeholder.</summary>
+        public Task TypeAsync(string field, string text)
+        {
+            return CommandAsync("[" + field + ":", "type ", " " + text);
+        }
+
+        /// <summary>Runs the command on the numbered line showing the text, once the screen holds still.</summary>
+        private async Task CommandAsync(string shows, string command, string rest)
+        {
+            for (int tries = 0; ; tries++)
+            {
+                var line = (await Phone.WaitForAsync(s => s.Contains(shows))).Split('\n').First(l => l.Contains(shows));
+                if (await Phone.CommandAsync(command + line.Trim().Split(')')[0] + rest))
+                    return;
+                Assert.True(tries < 20, "Nothing to " + command + "at " + shows);
+                await Task.Delay(100);
+            }
+        }
+
+        /// <summary>Whether the phone printed the text (what it sent, opened or copied).</summary>
+        public bool Printed(string text)
+        {
+            lock (Outputs)
+                return Outputs.Any(o => o.Contains(text));
+        }
+
         public Task<T> OnMainThreadAsync<T>(Func<T> work)
         {
             T result = default;

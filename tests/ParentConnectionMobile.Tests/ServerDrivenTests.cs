@@ -27,47 +27,13 @@ namespace ParentConnectionMobile.Tests
         /// <summary>Opens an href as the app's first page, with no saved account.</summary>
         private async Task<string> OpenAsync(string href, string shows)
         {
-            await Phone.MainThread.InvokeAsync(async () =>
+            await p_phone.ShowFirstPageAsync(() =>
             {
-                Phone.Screen.Dialog = null;
-                var app = Xamarin.Forms.Application.Current;
-                while (app.MainPage.Navigation.ModalStack.Count > 0)
-                    await app.MainPage.Navigation.PopModalAsync();
-                app.MainPage = new LoadingPage();
                 AccountUtilities.ClearCredentials();
                 MobileUI.Navigation.Navigating = false;
-                App.ReplaceMainPage(await MobileUI.Navigation.GetPageAsync(new Context(Config.GetAPIClient(), "", null), href));
+                return MobileUI.Navigation.GetPageAsync(new Context(Config.GetAPIClient(), "", null), href);
             });
             return await Phone.WaitForAsync(s => s.Contains(shows));
-        }
-
-        private async Task<string> TapAsync(string element, string shows)
-        {
-            await CommandAsync(") " + element, "tap ", "");
-            return await Phone.WaitForAsync(s => s.Contains(shows));
-        }
-
-        private Task TypeAsync(string field, string text)
-        {
-            return CommandAsync("[" + field + ":", "type ", " " + text);
-        }
-
-        private async Task CommandAsync(string shows, string command, string rest)
-        {
-            for (int tries = 0; ; tries++)
-            {
-                var line = (await Phone.WaitForAsync(s => s.Contains(shows))).Split('\n').First(l => l.Contains(shows));
-                if (await Phone.CommandAsync(command + line.Trim().Split(')')[0] + rest))
-                    return;
-                Assert.True(tries < 20, "Nothing to " + command + "at " + shows);
-                await Task.Delay(100);
-            }
-        }
-
-        private bool Printed(string text)
-        {
-            lock (p_phone.Outputs)
-                return p_phone.Outputs.Any(o => o.Contains(text));
         }
 
         [Fact]
@@ -75,18 +41,18 @@ namespace ParentConnectionMobile.Tests
         {
             await OpenAsync("branded:GetBrandedGradeInfo", "== E-notes for Riverbend ISD ==");
             Assert.Equal("#1f6f3f", AppStyle.HighlightColor);
-            await TypeAsync("Username", "mgarcia");
-            await TypeAsync("Password", "Riverbend1!");
-            await TapAsync("toolbar Sign In", "-- Account: mgarcia --");
-            await TapAsync("row Garcia, Mateo", "tab Grades (selected)");
+            await p_phone.TypeAsync("Username", "mgarcia");
+            await p_phone.TypeAsync("Password", "Riverbend1!");
+            await p_phone.TapAsync("toolbar Sign In", "-- Account: mgarcia --");
+            await p_phone.TapAsync("row Garcia, Mateo", "tab Grades (selected)");
             await Phone.WaitForAsync(s => s.Contains("Riverbend Middle School"));
             Assert.True(await Phone.CommandAsync("back"));
 
-            await TapAsync("toolbar Settings", "row Manage Account | mgarcia");
-            await TapAsync("row Add account", "[Username: ]");
-            await TypeAsync("Username", "jlee");
-            await TypeAsync("Password", "Lee-2026");
-            await TapAsync("toolbar Sign In", "row Manage Account | jlee");
+            await p_phone.TapAsync("toolbar Settings", "row Manage Account | mgarcia");
+            await p_phone.TapAsync("row Add account", "[Username: ]");
+            await p_phone.TypeAsync("Username", "jlee");
+            await p_phone.TypeAsync("Password", "Lee-2026");
+            await p_phone.TapAsync("toolbar Sign In", "row Manage Account | jlee");
             Assert.True(await Phone.CommandAsync("back"));
             await Phone.WaitForAsync(s => s.Contains("-- Account: jlee --") && s.Contains("-- Account: mgarcia --"));
         }
@@ -96,9 +62,9 @@ namespace ParentConnectionMobile.Tests
         {
             var screen = await OpenAsync("organizations:", "row Lone Pine Academy");
             Assert.Contains("row Riverbend ISD", screen);
-            await TypeAsync("search ", "cedar");
+            await p_phone.TypeAsync("search ", "cedar");
             await Phone.WaitForAsync(s => !s.Contains("row Lone Pine Academy"));
-            await TapAsync("row Cedar Hills CISD", "E-notes for Cedar Hills CISD (North)");
+            await p_phone.TapAsync("row Cedar Hills CISD", "E-notes for Cedar Hills CISD (North)");
             Assert.Equal("CEDAR", Config.OrganizationCode);
 
             await Phone.MainThread.InvokeAsync(() => Config.NotificationToken = "organization-token");
@@ -119,18 +85,18 @@ namespace ParentConnectionMobile.Tests
             var hits = p_phone.Server.Service.Hits["/api/GetCachedDistricts"];
             await client.GetAsync("GetCachedDistricts");
             Assert.Equal(hits, p_phone.Server.Service.Hits["/api/GetCachedDistricts"]);
-            await TapAsync("row Clear Cache", "Version");
+            await p_phone.TapAsync("row Clear Cache", "Version");
             await Phone.WaitForAsync(_ => System.IO.Directory.GetFiles(Config.GetCachePath(), "*", System.IO.SearchOption.AllDirectories).Length == 0);
             await client.GetAsync("GetCachedDistricts");
             Assert.Equal(hits + 1, p_phone.Server.Service.Hits["/api/GetCachedDistricts"]);
 
-            await TapAsync("row Enter Code", "== Enter Code ==");
-            await TypeAsync("answer", "NOPE");
-            await TapAsync("[OK]", "The code NOPE was not found.");
-            await TapAsync("[OK]", "row Enter Code");
-            await TapAsync("row Enter Code", "== Enter Code ==");
-            await TypeAsync("answer", "PINE");
-            await TapAsync("[OK]", "E-notes for Lone Pine Academy");
+            await p_phone.TapAsync("row Enter Code", "== Enter Code ==");
+            await p_phone.TypeAsync("answer", "NOPE");
+            await p_phone.TapAsync("[OK]", "The code NOPE was not found.");
+            await p_phone.TapAsync("[OK]", "row Enter Code");
+            await p_phone.TapAsync("row Enter Code", "== Enter Code ==");
+            await p_phone.TypeAsync("answer", "PINE");
+            await p_phone.TapAsync("[OK]", "E-notes for Lone Pine Academy");
         }
 
         [Fact]
@@ -163,8 +129,8 @@ namespace ParentConnectionMobile.Tests
                 await MobileUI.Navigation.TapNavigateAsync(context, "organizations:", "");
                 MobileUI.Navigation.Navigating = false;
             });
-            Assert.True(Printed("[phone sends e-mail] to: office@riverbend.example"));
-            Assert.True(Printed("[phone calls] 555-0100"));
+            Assert.True(p_phone.Printed("[phone sends e-mail] to: office@riverbend.example"));
+            Assert.True(p_phone.Printed("[phone calls] 555-0100"));
             Assert.Contains("Version", await Phone.ReadScreenAsync());
 
             await Phone.MainThread.InvokeAsync(() => MobileUI.Navigation.TapNavigateAsync(context, "organizations:", ""));
