@@ -50,7 +50,7 @@ namespace StandIn.Phone
             var data = Path.GetFullPath(options.DataFolder);
             Directory.CreateDirectory(data);
 
-            Device.PlatformServices = new PhonePlatformServices(phone.MainThread);
+            Device.PlatformServices = new PhonePlatformServices(phone.MainThread, Path.Combine(data, "IsolatedStorage"));
             Device.Info = new PhoneScreen();
             Device.SetIdiom(TargetIdiom.Phone);
             RegisterServices(data);

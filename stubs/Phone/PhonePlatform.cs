@@ -1,6 +1,6 @@
 // Stand-in for the phone platform that loads the app (there is no Android or iOS here): the
 // Xamarin.Forms platform services with one main thread that runs queued work, timers and the
-// app's async continuations, claiming to be an Android phone.
+// app's async continuations, claiming to be an Android phone, and the app's storage in a folder.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -114,10 +114,12 @@ namespace StandIn.Phone
     {
         private static readonly HttpClient Http = new HttpClient();
         private readonly MainThread p_mainThread;
+        private readonly PhoneStorage p_storage;
 
-        public PhonePlatformServices(MainThread mainThread)
+        public PhonePlatformServices(MainThread mainThread, string storageFolder)
         {
             p_mainThread = mainThread;
+            p_storage = new PhoneStorage(storageFolder);
         }
 
         public bool IsInvokeRequired => !p_mainThread.IsCurrent;
@@ -160,9 +162,9 @@ namespace StandIn.Phone
 
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => Http.GetStreamAsync(uri, cancellationToken);
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("The phone keeps no isolated storage.");
+        public IIsolatedStorageFile GetUserStoreForApplication() => p_storage;
 
-        public void OpenUriAction(Uri uri) => Console.WriteLine("[phone opens] " + uri);
+        public void OpenUriAction(Uri uri) => Phone.Print("[phone opens] " + uri);
 
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
@@ -181,6 +183,32 @@ namespace StandIn.Phone
             // Nothing is drawn, so every view asks for a text line's size.
             return new SizeRequest(new Size(Math.Min(widthConstraint, 100), Math.Min(heightConstraint, 20)));
         }
+    }
+
+    /// <summary>The app's own storage (Forms keeps its image cache there): a folder of the phone's data folder.</summary>
+    public class PhoneStorage : IIsolatedStorageFile
+    {
+        private readonly string p_folder;
+
+        public PhoneStorage(string folder)
+        {
+            p_folder = folder;
+            Directory.CreateDirectory(folder);
+        }
+
+        private string Full(string path) => Path.Combine(p_folder, path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
     }
 
     /// <summary>Animation ticks, about 60 a second, on the main thread.</summary>

@@ -1,14 +1,17 @@
 // The phone stand-in's screen: the current page as text, its elements numbered, and the touches
-// a person makes on them (tap, type, pick a row, back, side menu).
+// a person makes on them (tap, type, pick a row, follow a web link, back, side menu). Web views
+// are played by PhoneWebView; a map shows its pins.
 #pragma warning disable CS0618 // MasterDetailPage is what the app uses.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Maps = Xamarin.Forms.Maps;
 
 namespace StandIn.Phone
 {
@@ -93,7 +96,7 @@ namespace StandIn.Phone
                     Touchable(0, "tab " + tab.Title + (tab == tabbed.CurrentPage ? " (selected)" : ""), () => { tabbed.CurrentPage = tab; return Task.CompletedTask; });
             }
             foreach (var item in page.ToolbarItems.Concat(Containers(app).SelectMany(c => c.ToolbarItems)).Distinct())
-                Touchable(0, "toolbar " + item.Text, () => { ((IMenuItemController)item).Activate(); return Task.CompletedTask; });
+                Touchable(0, "toolbar " + (string.IsNullOrEmpty(item.Text) ? ImageName(item.IconImageSource) : item.Text), () => { ((IMenuItemController)item).Activate(); return Task.CompletedTask; });
             if (page is ContentPage content)
                 Element(1, content.Content);
             else if (page is CarouselPage carousel)
@@ -175,6 +178,23 @@ namespace StandIn.Phone
                 case ListView list:
                     List(depth, list);
                     return;
+                case Image image:
+                    if (tap != null)
+                        Touchable(depth, "[image " + ImageName(image.Source) + "]", () => { tap.SendTapped(image); return Task.CompletedTask; });
+                    return;
+                case WebView web:
+                    var rendered = PhoneWebView.Of(web);
+                    Line(depth, "(web page " + rendered.Url + ")");
+                    foreach (var paragraph in rendered.Texts)
+                        Line(depth + 1, paragraph);
+                    foreach (var link in rendered.Links)
+                        Touchable(depth + 1, "[" + link.Text + "]", () => { rendered.Open(link.Url); return Task.CompletedTask; });
+                    return;
+                case Maps.Map map:
+                    Line(depth, "(map" + (map.VisibleRegion == null ? "" : " at " + Position(map.VisibleRegion.Center)) + ")");
+                    foreach (var pin in map.Pins)
+                        Line(depth + 1, "pin " + pin.Label + " | " + pin.Address + " " + Position(pin.Position));
+                    return;
                 case TableView table:
                     foreach (var section in table.Root)
                     {
@@ -248,6 +268,24 @@ namespace StandIn.Phone
                     Touchable(depth, "row " + cell.GetType().Name, tap);
                     break;
             }
+        }
+
+        private static string ImageName(ImageSource source)
+        {
+            switch (source)
+            {
+                case FileImageSource file:
+                    return file.File;
+                case UriImageSource uri:
+                    return uri.Uri.Segments.Last();
+                default:
+                    return "";
+            }
+        }
+
+        private static string Position(Maps.Position position)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "({0}, {1})", position.Latitude, position.Longitude);
         }
 
         /// <summary>The texts a view shows, joined on one line.</summary>

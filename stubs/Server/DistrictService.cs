@@ -89,6 +89,7 @@ namespace StandIn.Server
             GradeSpeedPortal.Map(app, new Portal(this, "gradespeed/", "GradeSpeedSession"));
             TxConnectPortal.Map(app, new Portal(this, "txconnect/", "TxConnectSession"));
             SkywardPortal.Map(app, new Portal(this, "skyward/", "SkywardSession"));
+            PageRoutes.Map(app, api, this);
         }
 
         private JsonObject District(string key)

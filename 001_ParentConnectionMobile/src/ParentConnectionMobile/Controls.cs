@@ -11,6 +11,7 @@ using HtmlAgilityPack;
 using Newtonsoft.Json;
 using Galmeza.WebAPIClient;
 using System.Net.Http;
+using BindableProperty = Xamarin.Forms.BindableProperty;
 
 namespace ParentConnectionMobile
 {

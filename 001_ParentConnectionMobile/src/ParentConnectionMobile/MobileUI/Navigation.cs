@@ -10,6 +10,11 @@ namespace ParentConnectionMobile.MobileUI
 	/// grades page for the district service's PATH, "organizations:" the organization list (a
 	/// "code" in its query selects one); "clearcache:", "districtcode:", "mailto:" and "tel:" act
 	/// at once.
+	/// Also "grid:PATH" the icon grid of the GridOptions at the district service's PATH; "map:" with
+	/// the query keys addr, ll ("LAT,LNG"; without it the address is geocoded), zoom and title, a
+	/// map of one place; "http://", "https://" and "browser:" with the query keys url, title,
+	/// hideToolbar, disableSharing and onLoad, the in-app browser; and a plain relative PATH, the
+	/// page that the district service's XAML answer for it describes.
 	/// </summary>
 	public static class Navigation
 	{
@@ -50,6 +55,12 @@ namespace ParentConnectionMobile.MobileUI
 					return;
 			}
 
+			if (uri.Protocol == "")
+			{
+				await PageUtilities.GetPageAsync(context, href, await context.APIClient.GetAsync(href));
+				return;
+			}
+
 			var page = CreatePage(uri.Protocol.ToLower());
 			if (page == null)
 				return;
@@ -66,6 +77,14 @@ namespace ParentConnectionMobile.MobileUI
 					return new BrandedGradePage();
 				case "organizations:":
 					return new OrganizationListPage();
+				case "grid:":
+					return new GridPage();
+				case "map:":
+					return new MapPage();
+				case "http://":
+				case "https://":
+				case "browser:":
+					return new WebBrowser();
 				default:
 					return null;
 			}

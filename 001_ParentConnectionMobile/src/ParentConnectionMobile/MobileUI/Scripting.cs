@@ -7,11 +7,13 @@ namespace ParentConnectionMobile.MobileUI
 {
 	/// <summary>
 	/// The scripts of a context's pages (onClick, onSubmit, lifecycle scripts), run in one Jint
-	/// engine per context, with sender, e and context visible to them.
+	/// engine per context, with sender, e and context visible to them, and setTimeout,
+	/// setInterval, clearTimeout and clearInterval (in milliseconds, on the main thread).
 	/// </summary>
 	public class Scripting
 	{
 		readonly Context p_context;
+		readonly ScriptTimers p_timers = new ScriptTimers();
 		Engine p_engine;
 
 		public Scripting(Context context)
@@ -27,6 +29,10 @@ namespace ParentConnectionMobile.MobileUI
 				{
 					p_engine = new Engine();
 					p_engine.SetValue("context", p_context);
+					p_engine.SetValue("setTimeout", new Func<Func<JsValue, JsValue[], JsValue>, double, int>((callback, delay) => p_timers.AddTimer(callback, TimeSpan.FromMilliseconds(delay), true).TimerId));
+					p_engine.SetValue("setInterval", new Func<Func<JsValue, JsValue[], JsValue>, double, int>((callback, delay) => p_timers.AddTimer(callback, TimeSpan.FromMilliseconds(delay), false).TimerId));
+					p_engine.SetValue("clearTimeout", new Action<int>(id => p_timers.CancelTimer(id, true)));
+					p_engine.SetValue("clearInterval", new Action<int>(id => p_timers.CancelTimer(id, false)));
 				}
 				return p_engine;
 			}

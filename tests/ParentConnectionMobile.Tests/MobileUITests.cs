@@ -1,0 +1,222 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using ParentConnectionMobile.MobileUI;
+using ParentConnectionMobile.Models;
+using StandIn.Phone;
+using Xamarin.Forms;
+using Xunit;
+
+namespace ParentConnectionMobile.Tests
+{
+    /// <summary>
+    /// The server-driven pages, each reached from the stand-in district service's icon grid and
+    /// driven through the phone's screen.
+    /// </summary>
+    [Collection("Phone")]
+    public class MobileUITests
+    {
+        private readonly PhoneFixture p_phone;
+        private StandIn.Phone.Phone Phone => p_phone.Phone;
+
+        public MobileUITests(PhoneFixture phone)
+        {
+            p_phone = phone;
+        }
+
+        private async Task OpenGridAsync()
+        {
+            await Phone.MainThread.InvokeAsync(async () =>
+            {
+                Phone.Screen.Dialog = null;
+                var navigation = Application.Current.MainPage.Navigation;
+                while (navigation.ModalStack.Count > 0)
+                    await navigation.PopModalAsync();
+                MobileUI.Navigation.Navigating = false;
+                App.ReplaceMainPage(await MobileUI.Navigation.GetPageAsync(new Context(Config.GetAPIClient(), "", null), "grid:GetGridOptions?id=home"));
+            });
+            await Phone.WaitForAsync(s => s.Contains("== Riverbend ISD ==") && s.Contains("[Settings]"));
+        }
+
+        /// <summary>Touches the numbered line showing the text, once there is one, and waits for what it shows.</summary>
+        private async Task<string> TapAsync(string element, string shows)
+        {
+            await CommandAsync(") " + element, "tap ", "");
+            return await Phone.WaitForAsync(s => s.Contains(shows));
+        }
+
+        private Task TypeAsync(string field, string text)
+        {
+            return CommandAsync("[" + field + ":", "type ", " " + text);
+        }
+
+        private async Task CommandAsync(string shows, string command, string rest)
+        {
+            for (int tries = 0; ; tries++)
+            {
+                var line = (await Phone.WaitForAsync(s => s.Contains(shows))).Split('\n').First(l => l.Contains(shows));
+                if (await Phone.CommandAsync(command + line.Trim().Split(')')[0] + rest))
+                    return;
+                Assert.True(tries < 20, "Nothing to " + command + "at " + shows);
+                await Task.Delay(100);
+            }
+        }
+
+        private async Task BackToGridAsync()
+        {
+            Assert.True(await Phone.CommandAsync("back"));
+            await Phone.WaitForAsync(s => s.Contains("== Riverbend ISD =="));
+        }
+
+        private Task<Page> ShownPageAsync()
+        {
+            return p_phone.OnMainThreadAsync(() => Screen.CurrentPage(Application.Current));
+        }
+
+        private bool Printed(string text)
+        {
+            lock (p_phone.Outputs)
+                return p_phone.Outputs.Any(o => o.Contains(text));
+        }
+
+        [Fact]
+        public async Task GridLaysOutIconsForThePhoneAndEachOpensItsTarget()
+        {
+            await OpenGridAsync();
+            var rows = await p_phone.OnMainThreadAsync(() => ((PagedCarouselLayout)((GridPage)Screen.CurrentPage(Application.Current)).Content).Children
+                .Select(page => ((StackLayout)((ContentView)page).Content).Children.Select(row => ((StackLayout)row).Children.Count).ToList()).ToList());
+            Assert.Equal(new[] { new List<int> { 3, 3, 3 } }, rows);
+
+            foreach (var (icon, shows) in new[] { ("[News]", "School News"), ("[Lunch Order]", "== Lunch Order =="), ("[Calendar]", "District Calendar"),
+                ("[Main Office]", "pin Main Office"), ("[Stadium]", "pin Stadium"), ("[Settings]", "== Settings ==") })
+            {
+                await TapAsync(icon, shows);
+                await BackToGridAsync();
+            }
+            await TapAsync("[Grades]", "==");
+            await Phone.WaitForAsync(s => !s.Contains("== Riverbend ISD =="));
+            Assert.IsType<BrandedGradePage>(await ShownPageAsync());
+        }
+
+        [Fact]
+        public async Task ServerPageRunsItsScriptsKeepsAnUnchangedViewAndFollowsItsToolbar()
+        {
+            await OpenGridAsync();
+            await TapAsync("[News]", "Coming Up");
+            await Phone.WaitForAsync(s => s.Contains("== News (1) ==") && s.Contains("Updated just now"));
+            var view = ((ContentPage)await ShownPageAsync()).Content;
+
+            await TapAsync("toolbar Order Lunch", "== Lunch Order ==");
+            Assert.True(await Phone.CommandAsync("back"));
+            await Phone.WaitForAsync(s => s.Contains("== News (2) ==") && s.Contains("Gone to order lunch"));
+            Assert.Same(view, ((ContentPage)await ShownPageAsync()).Content);
+
+            await Phone.MainThread.InvokeAsync(() => PageUtilities.OnSleep());
+            await Phone.WaitForAsync(s => s.Contains("== News (asleep) =="));
+            await Phone.MainThread.InvokeAsync(() => PageUtilities.OnResume());
+            await Phone.WaitForAsync(s => s.Contains("== News (awake) ==") && s.Contains("Gone to order lunch"));
+        }
+
+        [Fact]
+        public async Task FormPostsItsFieldsUnlessItsScriptOrTheServerRefuses()
+        {
+            await OpenGridAsync();
+            await TapAsync("[Lunch Order]", "[Send]");
+            await TypeAsync("Student", "Mateo Garcia");
+            await TypeAsync("Meal", "Pizza");
+            var posts = p_phone.Server.Service.Hits.GetValueOrDefault("/api/SubmitForm");
+            await TapAsync("[Send]", "Please allow the charge first.");
+            Assert.Equal(posts, p_phone.Server.Service.Hits.GetValueOrDefault("/api/SubmitForm"));
+
+            await TapAsync("[switch off]", "[switch on]");
+            var answer = await TapAsync("[Send]", "Your order is in.");
+            Assert.Contains("Student: Mateo Garcia", answer);
+            Assert.Contains("Meal: Pizza", answer);
+
+            Assert.True(await Phone.CommandAsync("back"));
+            await TypeAsync("Student", "");
+            await TapAsync("[Send]", "Student is required.");
+        }
+
+        [Fact]
+        public async Task BrowserShowsItsTitleGoesBackAndForwardAndShares()
+        {
+            await OpenGridAsync();
+            var screen = await TapAsync("[Calendar]", "Classes resume on Monday.");
+            Assert.Contains("== Calendar ==", screen);
+            await TapAsync("[Events this month]", "Science night on Thursday.");
+            await TapAsync("[image Previous.png]", "Classes resume on Monday.");
+            screen = await TapAsync("[image Next.png]", "Science night on Thursday.");
+            var url = screen.Split('\n').First(l => l.Contains("(web page ")).Trim().Substring("(web page ".Length).TrimEnd(')');
+            Assert.EndsWith("/web/events", url);
+
+            foreach (var (button, printed) in new[] { ("[Email link]", "subject: \n" + url), ("[Copy link]", "[phone copies] " + url), ("[Open in browser]", "[phone opens] " + url) })
+            {
+                await TapAsync("toolbar Share.png", button);
+                await TapAsync(button, "== Calendar ==");
+                await Phone.WaitForAsync(_ => Printed(printed));
+            }
+        }
+
+        [Fact]
+        public async Task MapPinsAPlaceOrAGeocodedAddressAndShares()
+        {
+            await OpenGridAsync();
+            var screen = await TapAsync("[Main Office]", "pin Main Office | 100 Congress Ave, Austin, TX (30.265, -97.7437)");
+            Assert.Contains("== Main Office ==", screen);
+            await BackToGridAsync();
+
+            await TapAsync("[Stadium]", "pin Stadium | 1500 Marilla St, Dallas, TX (32.7767, -96.797)");
+            await TapAsync("toolbar Share.png", "[Copy Address]");
+            await TapAsync("[Copy Address]", "pin Stadium");
+            await Phone.WaitForAsync(_ => Printed("[phone copies] 1500 Marilla St, Dallas, TX"));
+            await TapAsync("toolbar Share.png", "[Open in Maps]");
+            await TapAsync("[Open in Maps]", "pin Stadium");
+            await Phone.WaitForAsync(_ => Printed("[phone opens] geo:0,0?q=1500+Marilla+St"));
+        }
+
+        [Fact]
+        public void GridOptionsSplitIconsIntoPagesOfRowsAndColumns()
+        {
+            var options = new GridOptions { Spacing = 10, Padding = 10, Items = Enumerable.Range(1, 10).Select(i => new GridIcon { Name = "Icon " + i }).ToList() };
+
+            var pages = options.GetChildren(220, 240).ToList();
+
+            Assert.Equal(new[] { 4, 4, 2 }, pages.Select(p => p.Icons.Count));
+            Assert.Equal((2, 2), (pages[0].Rows, pages[0].Columns));
+            Assert.Equal("Icon 10", pages[2].Icons[1].Name);
+        }
+
+        [Fact]
+        public async Task ScriptTimersRunOnceOrUntilCleared()
+        {
+            var scripting = new Context(null, "", null).Scripting;
+            await Phone.MainThread.InvokeAsync(() => scripting.ExecuteScript(
+                "var once = 0, ticks = 0; setTimeout(function () { once++; }, 10);" +
+                "var id = setInterval(function () { if (++ticks == 3) clearInterval(id); }, 10);", null, null));
+
+            await Task.Delay(500);
+
+            Assert.Equal("1 3", await p_phone.OnMainThreadAsync(() => scripting.EvaluateScript("once + ' ' + ticks", null, null)));
+        }
+
+        [Fact]
+        public void BoundValuesAreConvertedToTheirPropertysType()
+        {
+            var item = new BoundDataItem(new Context(p_phone.Server.NewClient(), "", null));
+            item.AddBindingType("color", new MobileUI.BindableProperty(Label.TextColorProperty));
+            item.AddBindingType("bold", new MobileUI.BindableProperty(Label.FontAttributesProperty));
+            item.AddBindingType("size", new MobileUI.BindableProperty(Label.FontSizeProperty));
+            item.AddBindingType("icon", new MobileUI.BindableProperty(Image.SourceProperty));
+
+            item["color"] = "#FF0000";
+            item["bold"] = "Bold";
+            item["size"] = "12.5";
+            item["icon"] = "icons/news";
+
+            Assert.Equal((Color.Red, FontAttributes.Bold, 12.5), ((Color)item["color"], (FontAttributes)item["bold"], (double)item["size"]));
+            Assert.StartsWith(p_phone.Server.SiteRoot + "icons/news?scale=", ((UriImageSource)item["icon"]).Uri.AbsoluteUri);
+        }
+    }
+}
