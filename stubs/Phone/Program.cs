@@ -1,5 +1,6 @@
 // The phone stand-in's start: it loads the app as a phone's platform would and shows it as text.
-//   dotnet run --project stubs/Phone -- [--data DIR] [--location LAT,LON] [--push-token TOKEN]
+//   dotnet run --project stubs/Phone -- [--data DIR] [--location LAT,LON] [--push-token TOKEN] [--multi-district]
+// --multi-district runs the app as built with Config.IsMultiDistrictApp (the organization list start).
 // Commands: N or "tap N" touches element N, "type N text" types into it, "back", "menu", "quit".
 using System;
 using System.Globalization;
@@ -8,8 +9,19 @@ using StandIn.Phone;
 
 var options = new PhoneOptions();
 string pushToken = null;
-for (int i = 0; i + 1 < args.Length; i += 2)
+for (int i = 0; i < args.Length; i += 2)
 {
+    if (args[i] == "--multi-district")
+    {
+        Config.IsMultiDistrictApp = true;
+        i--;
+        continue;
+    }
+    if (i + 1 >= args.Length)
+    {
+        Console.Error.WriteLine("Option " + args[i] + " needs a value");
+        return 2;
+    }
     switch (args[i])
     {
         case "--data":

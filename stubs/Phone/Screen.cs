@@ -330,19 +330,19 @@ namespace StandIn.Phone
             return true;
         }
 
-        /// <summary>Back: the top modal page, else the navigation page on screen.</summary>
+        /// <summary>Back: a page down in the navigation page on screen, else the top modal page closes.</summary>
         public static async Task<bool> BackAsync(Application app)
         {
-            var navigation = app.MainPage.Navigation;
-            if (navigation.ModalStack.Count > 0)
-            {
-                await navigation.PopModalAsync();
-                return true;
-            }
             var stack = Containers(app).OfType<NavigationPage>().LastOrDefault();
             if (stack != null && stack.Navigation.NavigationStack.Count > 1)
             {
                 await stack.PopAsync();
+                return true;
+            }
+            var navigation = app.MainPage.Navigation;
+            if (navigation.ModalStack.Count > 0)
+            {
+                await navigation.PopModalAsync();
                 return true;
             }
             return false;

@@ -27,40 +27,12 @@ namespace ParentConnectionMobile.Tests
 
         private async Task OpenGridAsync()
         {
-            await Phone.MainThread.InvokeAsync(async () =>
+            await p_phone.ShowFirstPageAsync(() =>
             {
-                Phone.Screen.Dialog = null;
-                var navigation = Application.Current.MainPage.Navigation;
-                while (navigation.ModalStack.Count > 0)
-                    await navigation.PopModalAsync();
                 MobileUI.Navigation.Navigating = false;
-                App.ReplaceMainPage(await MobileUI.Navigation.GetPageAsync(new Context(Config.GetAPIClient(), "", null), "grid:GetGridOptions?id=home"));
+                return MobileUI.Navigation.GetPageAsync(new Context(Config.GetAPIClient(), "", null), "grid:GetGridOptions?id=home");
             });
             await Phone.WaitForAsync(s => s.Contains("== Riverbend ISD ==") && s.Contains("[Settings]"));
-        }
-
-        /// <summary>Touches the numbered line showing the text, once there is one, and waits for what it shows.</summary>
-        private async Task<string> TapAsync(string element, string shows)
-        {
-            await CommandAsync(") " + element, "tap ", "");
-            return await Phone.WaitForAsync(s => s.Contains(shows));
-        }
-
-        private Task TypeAsync(string field, string text)
-        {
-            return CommandAsync("[" + field + ":", "type ", " " + text);
-        }
-
-        private async Task CommandAsync(string shows, string command, string rest)
-        {
-            for (int tries = 0; ; tries++)
-            {
-                var line = (await Phone.WaitForAsync(s => s.Contains(shows))).Split('\n').First(l => l.Contains(shows));
-                if (await Phone.CommandAsync(command + line.Trim().Split(')')[0] + rest))
-                    return;
-                Assert.True(tries < 20, "Nothing to " + command + "at " + shows);
-                await Task.Delay(100);
-            }
         }
 
         private async Task BackToGridAsync()
@@ -74,12 +46,6 @@ namespace ParentConnectionMobile.Tests
             return p_phone.OnMainThreadAsync(() => Screen.CurrentPage(Application.Current));
         }
 
-        private bool Printed(string text)
-        {
-            lock (p_phone.Outputs)
-                return p_phone.Outputs.Any(o => o.Contains(text));
-        }
-
         [Fact]
         public async Task GridLaysOutIconsForThePhoneAndEachOpensItsTarget()
         {
@@ -91,10 +57,10 @@ namespace ParentConnectionMobile.Tests
             foreach (var (icon, shows) in new[] { ("[News]", "School News"), ("[Lunch Order]", "== Lunch Order =="), ("[Calendar]", "District Calendar"),
                 ("[Main Office]", "pin Main Office"), ("[Stadium]", "pin Stadium"), ("[Settings]", "== Settings ==") })
             {
-                await TapAsync(icon, shows);
+                await p_phone.TapAsync(icon, shows);
                 await BackToGridAsync();
             }
-            await TapAsync("[Grades]", "==");
+            await p_phone.TapAsync("[Grades]", "==");
             await Phone.WaitForAsync(s => !s.Contains("== Riverbend ISD =="));
             Assert.IsType<BrandedGradePage>(await ShownPageAsync());
         }
@@ -103,18 +69,18 @@ namespace ParentConnectionMobile.Tests
         public async Task ServerPageRunsItsScriptsKeepsAnUnchangedViewAndFollowsItsToolbar()
         {
             await OpenGridAsync();
-            await TapAsync("[News]", "Coming Up");
+            await p_phone.TapAsync("[News]", "Coming Up");
             await Phone.WaitForAsync(s => s.Contains("== News (1) ==") && s.Contains("Updated just now"));
             var view = ((ContentPage)await ShownPageAsync()).Content;
 
-            await TapAsync("toolbar Order Lunch", "== Lunch Order ==");
+            await p_phone.TapAsync("toolbar Order Lunch", "== Lunch Order ==");
             Assert.True(await Phone.CommandAsync("back"));
             await Phone.WaitForAsync(s => s.Contains("== News (2) ==") && s.Contains("Gone to order lunch"));
             Assert.Same(view, ((ContentPage)await ShownPageAsync()).Content);
 
-            await Phone.MainThread.InvokeAsync(() => PageUtilities.OnSleep());
+            await Phone.MainThread.InvokeAsync(() => Xamarin.Forms.Application.Current.SendSleep());
             await Phone.WaitForAsync(s => s.Contains("== News (asleep) =="));
-            await Phone.MainThread.InvokeAsync(() => PageUtilities.OnResume());
+            await Phone.MainThread.InvokeAsync(() => Xamarin.Forms.Application.Current.SendResume());
             await Phone.WaitForAsync(s => s.Contains("== News (awake) ==") && s.Contains("Gone to order lunch"));
         }
 
@@ -122,40 +88,40 @@ namespace ParentConnectionMobile.Tests
         public async Task FormPostsItsFieldsUnlessItsScriptOrTheServerRefuses()
         {
             await OpenGridAsync();
-            await TapAsync("[Lunch Order]", "[Send]");
-            await TypeAsync("Student", "Mateo Garcia");
-            await TypeAsync("Meal", "Pizza");
+            await p_phone.TapAsync("[Lunch Order]", "[Send]");
+            await p_phone.TypeAsync("Student", "Mateo Garcia");
+            await p_phone.TypeAsync("Meal", "Pizza");
             var posts = p_phone.Server.Service.Hits.GetValueOrDefault("/api/SubmitForm");
-            await TapAsync("[Send]", "Please allow the charge first.");
+            await p_phone.TapAsync("[Send]", "Please allow the charge first.");
             Assert.Equal(posts, p_phone.Server.Service.Hits.GetValueOrDefault("/api/SubmitForm"));
 
-            await TapAsync("[switch off]", "[switch on]");
-            var answer = await TapAsync("[Send]", "Your order is in.");
+            await p_phone.TapAsync("[switch off]", "[switch on]");
+            var answer = await p_phone.TapAsync("[Send]", "Your order is in.");
             Assert.Contains("Student: Mateo Garcia", answer);
             Assert.Contains("Meal: Pizza", answer);
 
             Assert.True(await Phone.CommandAsync("back"));
-            await TypeAsync("Student", "");
-            await TapAsync("[Send]", "Student is required.");
+            await p_phone.TypeAsync("Student", "");
+            await p_phone.TapAsync("[Send]", "Student is required.");
         }
 
         [Fact]
         public async Task BrowserShowsItsTitleGoesBackAndForwardAndShares()
         {
             await OpenGridAsync();
-            var screen = await TapAsync("[Calendar]", "Classes resume on Monday.");
+            var screen = await p_phone.TapAsync("[Calendar]", "Classes resume on Monday.");
             Assert.Contains("== Calendar ==", screen);
-            await TapAsync("[Events this month]", "Science night on Thursday.");
-            await TapAsync("[image Previous.png]", "Classes resume on Monday.");
-            screen = await TapAsync("[image Next.png]", "Science night on Thursday.");
+            await p_phone.TapAsync("[Events this month]", "Science night on Thursday.");
+            await p_phone.TapAsync("[image Previous.png]", "Classes resume on Monday.");
+            screen = await p_phone.TapAsync("[image Next.png]", "Science night on Thursday.");
             var url = screen.Split('\n').First(l => l.Contains("(web page ")).Trim().Substring("(web page ".Length).TrimEnd(')');
             Assert.EndsWith("/web/events", url);
 
             foreach (var (button, printed) in new[] { ("[Email link]", "subject: \n" + url), ("[Copy link]", "[phone copies] " + url), ("[Open in browser]", "[phone opens] " + url) })
             {
-                await TapAsync("toolbar Share.png", button);
-                await TapAsync(button, "== Calendar ==");
-                await Phone.WaitForAsync(_ => Printed(printed));
+                await p_phone.TapAsync("toolbar Share.png", button);
+                await p_phone.TapAsync(button, "== Calendar ==");
+                await Phone.WaitForAsync(_ => p_phone.Printed(printed));
             }
         }
 
@@ -163,17 +129,17 @@ namespace ParentConnectionMobile.Tests
         public async Task MapPinsAPlaceOrAGeocodedAddressAndShares()
         {
             await OpenGridAsync();
-            var screen = await TapAsync("[Main Office]", "pin Main Office | 100 Congress Ave, Austin, TX (30.265, -97.7437)");
+            var screen = await p_phone.TapAsync("[Main Office]", "pin Main Office | 100 Congress Ave, Austin, TX (30.265, -97.7437)");
             Assert.Contains("== Main Office ==", screen);
             await BackToGridAsync();
 
-            await TapAsync("[Stadium]", "pin Stadium | 1500 Marilla St, Dallas, TX (32.7767, -96.797)");
-            await TapAsync("toolbar Share.png", "[Copy Address]");
-            await TapAsync("[Copy Address]", "pin Stadium");
-            await Phone.WaitForAsync(_ => Printed("[phone copies] 1500 Marilla St, Dallas, TX"));
-            await TapAsync("toolbar Share.png", "[Open in Maps]");
-            await TapAsync("[Open in Maps]", "pin Stadium");
-            await Phone.WaitForAsync(_ => Printed("[phone opens] geo:0,0?q=1500+Marilla+St"));
+            await p_phone.TapAsync("[Stadium]", "pin Stadium | 1500 Marilla St, Dallas, TX (32.7767, -96.797)");
+            await p_phone.TapAsync("toolbar Share.png", "[Copy Address]");
+            await p_phone.TapAsync("[Copy Address]", "pin Stadium");
+            await Phone.WaitForAsync(_ => p_phone.Printed("[phone copies] 1500 Marilla St, Dallas, TX"));
+            await p_phone.TapAsync("toolbar Share.png", "[Open in Maps]");
+            await p_phone.TapAsync("[Open in Maps]", "pin Stadium");
+            await Phone.WaitForAsync(_ => p_phone.Printed("[phone opens] geo:0,0?q=1500+Marilla+St"));
         }
 
         [Fact]

@@ -42,6 +42,16 @@ namespace ParentConnectionMobile
 			return new GradesMainPage(Config.GetAPIClient()).GetMainPageAsync();
 		}
 
+		protected override void OnSleep()
+		{
+			MobileUI.PageUtilities.OnSleep();
+		}
+
+		protected override void OnResume()
+		{
+			MobileUI.PageUtilities.OnResume();
+		}
+
 		public static void ReplaceMainPage(Page page)
 		{
 			Device.BeginInvokeOnMainThread(() => Current.MainPage = page);
