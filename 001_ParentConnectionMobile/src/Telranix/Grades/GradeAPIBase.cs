@@ -485,6 +485,38 @@ public string SupportEmailAddress = "support@schoolapp.example";
             }
             return null;
         }
+        /// <summary>
+        /// Login status read from the portal's login page: enabled when findLoginForm finds the
+        /// form there; a page without it is unavailable, and a failed request allows a retry.
+        /// </summary>
+        protected async Task<LoginStatus> GetLoginStatusAsync(District district, DistrictUrl districtUrl, Func<Html, HtmlForm> findLoginForm)
+        {
+            System.Collections.Generic.List<string> messages = new System.Collections.Generic.List<string>();
+            bool enabled = false;
+            bool allowRetry = false;
+            string productName = GetProductName(district, districtUrl);
+            string rawErrorMessage = null;
+            try
+            {
+                HtmlResponse page = await GetHtmlAsync(districtUrl.Url);
+                if (findLoginForm(page) != null)
+                {
+                    enabled = true;
+                }
+                else
+                {
+                    messages.Add(productName + " is currently unavailable.  Please try again later.");
+                    rawErrorMessage = "Login form not found.";
+                }
+            }
+            catch (Exception ex)
+            {
+                rawErrorMessage = ex.Message;
+                messages.Add(productName + " is currently unavailable.  Please try again later.");
+                allowRetry = true;
+            }
+            return new LoginStatus(enabled, messages, new System.Collections.Generic.List<School>(), productName, "Username", allowRetry, rawErrorMessage);
+        }
         public bool IsNetworkReachable()
         {
             if (NetworkReachabilityDelegate == null)

@@ -42,35 +42,9 @@ namespace Telranix.Grades.GradeSpeed
             return UrlUtilities.GetRelativeUrl(credentials.BaseUrl, url);
         }
 
-        public override async Task<LoginStatus> GetLoginStatusAsync(District district, DistrictUrl districtUrl)
+        public override Task<LoginStatus> GetLoginStatusAsync(District district, DistrictUrl districtUrl)
         {
-            List<string> messages = new List<string>();
-            bool enabled = false;
-            bool allowRetry = false;
-            string productName = GetProductName(district, districtUrl);
-            string rawErrorMessage = null;
-
-            try
-            {
-                HtmlResponse page = await GetHtmlAsync(districtUrl.Url);
-                if (GetLoginForm(page) != null)
-                {
-                    enabled = true;
-                }
-                else
-                {
-                    messages.Add(productName + " is currently unavailable.  Please try again later.");
-                    rawErrorMessage = "Login form not found.";
-                }
-            }
-            catch (Exception ex)
-            {
-                rawErrorMessage = ex.Message;
-                messages.Add(productName + " is currently unavailable.  Please try again later.");
-                allowRetry = true;
-            }
-
-            return new LoginStatus(enabled, messages, new List<School>(), productName, "Username", allowRetry, rawErrorMessage);
+            return GetLoginStatusAsync(district, districtUrl, GetLoginForm);
         }
 
         /// <summary>

@@ -23,26 +23,8 @@ namespace Telranix.Grades.txConnect {
             ShowRecentAssignments = true;
         }
 
-        public override async Task<LoginStatus> GetLoginStatusAsync(District district, DistrictUrl districtUrl) {
-            List<string> messages = new List<string>();
-            bool enabled = false;
-            bool allowRetry = false;
-            string productName = GetProductName(district, districtUrl);
-            string rawErrorMessage = null;
-            try {
-                HtmlResponse page = await GetHtmlAsync(districtUrl.Url);
-                if (GetLoginForm(page) != null) {
-                    enabled = true;
-                } else {
-                    messages.Add(productName + " is currently unavailable.  Please try again later.");
-                    rawErrorMessage = "Login form not found.";
-                }
-            } catch (Exception ex) {
-                rawErrorMessage = ex.Message;
-                messages.Add(productName + " is currently unavailable.  Please try again later.");
-                allowRetry = true;
-            }
-            return new LoginStatus(enabled, messages, new List<School>(), productName, "Username", allowRetry, rawErrorMessage);
+        public override Task<LoginStatus> GetLoginStatusAsync(District district, DistrictUrl districtUrl) {
+            return GetLoginStatusAsync(district, districtUrl, GetLoginForm);
         }
 
         /// <summary>
