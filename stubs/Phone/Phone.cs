@@ -16,7 +16,7 @@ namespace StandIn.Phone
 {
     public class PhoneOptions
     {
-        /// <summary>The phone's data folder: keychain, preferences, app folders, contacts.json.</summary>
+        /// <summary>The phone's data folder: keychain, preferences, app folders, the app's personal folder, contacts.json.</summary>
         public string DataFolder { get; set; } = "phone-data";
         /// <summary>Where the phone is; null when it has no fix.</summary>
         public (double Latitude, double Longitude)? Location { get; set; }
@@ -49,6 +49,9 @@ namespace StandIn.Phone
             var phone = new Phone();
             var data = Path.GetFullPath(options.DataFolder);
             Directory.CreateDirectory(data);
+            // As on a phone, the app's personal folder is its own: here Environment.SpecialFolder.Personal is read from XDG_DOCUMENTS_DIR.
+            Directory.CreateDirectory(Path.Combine(data, "Personal"));
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.Combine(data, "Personal"));
 
             Device.PlatformServices = new PhonePlatformServices(phone.MainThread, Path.Combine(data, "IsolatedStorage"));
             Device.Info = new PhoneScreen();

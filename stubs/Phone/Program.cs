@@ -1,6 +1,7 @@
 // The phone stand-in's start: it loads the app as a phone's platform would and shows it as text.
-//   dotnet run --project stubs/Phone -- [--data DIR] [--location LAT,LON] [--push-token TOKEN] [--multi-district]
-// --multi-district runs the app as built with Config.IsMultiDistrictApp (the organization list start).
+//   dotnet run --project stubs/Phone -- [--data DIR] [--location LAT,LON] [--push-token TOKEN] [--multi-district] [--unbranded]
+// --multi-district runs the app as built with Config.IsMultiDistrictApp (the organization list start);
+// --unbranded runs it as built with IsBrandedDistrictApp false (the grades main page with its district picker).
 // Commands: N or "tap N" touches element N, "type N text" types into it, "back", "menu", "quit".
 using System;
 using System.Globalization;
@@ -11,9 +12,12 @@ var options = new PhoneOptions();
 string pushToken = null;
 for (int i = 0; i < args.Length; i += 2)
 {
-    if (args[i] == "--multi-district")
+    if (args[i] == "--multi-district" || args[i] == "--unbranded")
     {
-        Config.IsMultiDistrictApp = true;
+        if (args[i] == "--multi-district")
+            Config.IsMultiDistrictApp = true;
+        else
+            Config.IsBrandedDistrictApp = false;
         i--;
         continue;
     }

@@ -88,7 +88,8 @@ namespace StandIn.Phone
             if (page == null)
                 return "(no page)";
 
-            Line(0, "== " + (string.IsNullOrEmpty(page.Title) ? page.GetType().Name : page.Title) + (page.IsBusy ? " (busy)" : "") + " ==");
+            var bar = Containers(app).OfType<NavigationPage>().LastOrDefault()?.BarBackgroundColor ?? Color.Default;
+            Line(0, "== " + (string.IsNullOrEmpty(page.Title) ? page.GetType().Name : page.Title) + (page.IsBusy ? " (busy)" : "") + " ==" + (bar.IsDefault ? "" : " bar " + bar.ToHex()));
             var tabbed = Containers(app).OfType<TabbedPage>().FirstOrDefault();
             if (tabbed != null)
             {
@@ -330,16 +331,12 @@ namespace StandIn.Phone
             return true;
         }
 
-        /// <summary>Back: a page down in the navigation page on screen, else the top modal page closes.</summary>
+        /// <summary>Back, as a phone's back button: the shown page handles the press, else the top modal page closes.</summary>
         public static async Task<bool> BackAsync(Application app)
         {
-            var stack = Containers(app).OfType<NavigationPage>().LastOrDefault();
-            if (stack != null && stack.Navigation.NavigationStack.Count > 1)
-            {
-                await stack.PopAsync();
-                return true;
-            }
             var navigation = app.MainPage.Navigation;
+            if ((navigation.ModalStack.LastOrDefault() ?? app.MainPage).SendBackButtonPressed())
+                return true;
             if (navigation.ModalStack.Count > 0)
             {
                 await navigation.PopModalAsync();

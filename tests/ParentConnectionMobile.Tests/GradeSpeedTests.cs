@@ -123,7 +123,7 @@ namespace ParentConnectionMobile.Tests
         }
 
         [Fact]
-        public async Task AfterSignOutARequestSignsInAgain()
+        public async Task AfterSignOutARequestSignsInAgainUnlessThePasswordIsRefused()
         {
             var (credentials, api) = await SignInAsync();
             Assert.True(await api.LoginAsync(credentials));
@@ -131,6 +131,10 @@ namespace ParentConnectionMobile.Tests
 
             var students = await api.GetStudentsAsync(credentials);
             Assert.Equal(2, students.Count);
+
+            await api.SignOutAsync(credentials);
+            var refused = new LoginCredentials(null, credentials.DistrictUrl, "mgarcia", "changed", "", "");
+            await Assert.ThrowsAsync<LoginFailedException>(() => api.GetStudentsAsync(refused));
         }
 
         [Fact]

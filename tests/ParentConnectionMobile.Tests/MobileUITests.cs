@@ -82,6 +82,9 @@ namespace ParentConnectionMobile.Tests
             await Phone.WaitForAsync(s => s.Contains("== News (asleep) =="));
             await Phone.MainThread.InvokeAsync(() => Xamarin.Forms.Application.Current.SendResume());
             await Phone.WaitForAsync(s => s.Contains("== News (awake) ==") && s.Contains("Gone to order lunch"));
+
+            await Phone.MainThread.InvokeAsync(() => ((ExtendedToolbarItem)((ContentPage)Screen.CurrentPage(Application.Current)).ToolbarItems.Single()).OnClick = "nosuchFunction();");
+            await p_phone.TapAsync("toolbar Order Lunch", "== Lunch Order ==");
         }
 
         [Fact]
@@ -123,6 +126,9 @@ namespace ParentConnectionMobile.Tests
                 await p_phone.TapAsync(button, "== Calendar ==");
                 await Phone.WaitForAsync(_ => p_phone.Printed(printed));
             }
+            Assert.True(await Phone.CommandAsync("back"));
+            await Phone.WaitForAsync(s => s.Contains("== Calendar ==") && s.Contains("Classes resume on Monday."));
+            await BackToGridAsync();
         }
 
         [Fact]

@@ -108,6 +108,7 @@ namespace ParentConnectionMobile.Tests
 
             screen = await p_phone.TapAsync("row P1 | English 5 | Teacher: Smith, Janet | 89", "Book report");
             Assert.Contains("-- Homework (30)", screen);
+            Assert.NotEmpty(Directory.GetFiles(Path.Combine(p_phone.DataFolder, "Personal", "Cache"), "C3-100201-*", SearchOption.AllDirectories));
             await p_phone.TapAsync("[Teacher: Smith, Janet]", "Book report");
             await Phone.WaitForAsync(_ => p_phone.Printed("[phone sends e-mail] to: jsmith@riverbend.example"));
         }

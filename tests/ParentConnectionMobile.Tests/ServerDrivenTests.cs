@@ -66,6 +66,9 @@ namespace ParentConnectionMobile.Tests
             await Phone.WaitForAsync(s => !s.Contains("row Lone Pine Academy"));
             await p_phone.TapAsync("row Cedar Hills CISD", "E-notes for Cedar Hills CISD (North)");
             Assert.Equal("CEDAR", Config.OrganizationCode);
+            await Phone.WaitForAsync(s => s.Contains("bar #FF6B2D1A"));
+            Assert.True(await Phone.CommandAsync("back"));
+            await Phone.WaitForAsync(s => s.Contains("row Cedar Hills CISD") && s.Contains("bar #FF000000"));
 
             await Phone.MainThread.InvokeAsync(() => Config.NotificationToken = "organization-token");
             await Phone.WaitForAsync(_ => p_phone.Server.Service.Subscriptions.ContainsKey("com.example.district|CEDAR|false|organization-token"));

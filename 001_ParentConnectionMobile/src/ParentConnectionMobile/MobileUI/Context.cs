@@ -58,8 +58,8 @@ namespace ParentConnectionMobile.MobileUI
 
 		/// <summary>
 		/// Asks the district service for the organization with this code. An unknown code gives
-		/// false; a known one becomes the app's organization, its colours are applied, and with
-		/// navigate its start page opens.
+		/// false; a known one becomes the app's organization, and with navigate its start page opens;
+		/// its header colours go on the bar that start page is shown in.
 		/// </summary>
 		public async Task<bool> SetAppInstanceAsync(string code, bool navigate, bool animated)
 		{
@@ -68,9 +68,11 @@ namespace ParentConnectionMobile.MobileUI
 				return false;
 
 			Config.OrganizationCode = instance.Code;
-			SetColors(instance.HeaderFooterColor, instance.HeaderTextColor, instance.HighlightColor);
+			SetColors(null, null, instance.HighlightColor);
+			var shown = this;
 			if (navigate && !string.IsNullOrEmpty(instance.StartHref))
-				await Navigation.OpenAsync(this, instance.StartHref, animated);
+				shown = await Navigation.OpenAsync(this, instance.StartHref, animated);
+			shown.SetColors(instance.HeaderFooterColor, instance.HeaderTextColor, null);
 			return true;
 		}
 

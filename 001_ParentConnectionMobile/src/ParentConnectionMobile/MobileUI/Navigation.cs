@@ -36,35 +36,36 @@ namespace ParentConnectionMobile.MobileUI
 			}
 		}
 
-		internal static async Task OpenAsync(Context context, string href, bool animated)
+		/// <summary>Opens the href; gives the context of the page shown, else the given one.</summary>
+		internal static async Task<Context> OpenAsync(Context context, string href, bool animated)
 		{
 			var uri = new FormsUri(href);
 			switch (uri.Protocol.ToLower())
 			{
 				case "clearcache:":
 					ClearCache();
-					return;
+					return context;
 				case "districtcode:":
 					await EnterCodeAsync(context);
-					return;
+					return context;
 				case "mailto:":
 					new Messaging().SendEmail(context.Page, new[] { uri.Path }, "", "", false);
-					return;
+					return context;
 				case "tel:":
 					new Messaging().MakeCall(uri.Path);
-					return;
+					return context;
 			}
 
 			if (uri.Protocol == "")
 			{
 				await PageUtilities.GetPageAsync(context, href, await context.APIClient.GetAsync(href));
-				return;
+				return context;
 			}
 
 			var page = CreatePage(uri.Protocol.ToLower());
 			if (page == null)
-				return;
-			await ShowAsync(context.CreateContext(href), page, animated);
+				return context;
+			return await ShowAsync(context.CreateContext(href), page, animated);
 		}
 
 		static INavigationContextPage CreatePage(string protocol)
@@ -122,7 +123,7 @@ namespace ParentConnectionMobile.MobileUI
 		/// Pushes the page on the context's navigation page, or makes it the app's page where there
 		/// is none yet, then lets it load.
 		/// </summary>
-		static async Task ShowAsync(Context context, INavigationContextPage page, bool animated)
+		static async Task<Context> ShowAsync(Context context, INavigationContextPage page, bool animated)
 		{
 			var navigationPage = context.NavigationPage;
 			var shown = Wrap(context, page);
@@ -133,6 +134,7 @@ namespace ParentConnectionMobile.MobileUI
 			else
 				await navigationPage.PushAsync(shown, animated);
 			await page.LoadContextAsync(context);
+			return context;
 		}
 
 		/// <summary>Empties the folder the district service's answers are cached in.</summary>

@@ -56,11 +56,20 @@ namespace ParentConnectionMobile.MobileUI
 		}
 
 		/// <summary>
-		/// Runs the element's onClick script; unless it gives false, navigates to its href.
+		/// Runs the element's onClick script; unless it gives false, navigates to its href. A failing
+		/// script is swallowed, as a page's own scripts are, and the href is still followed.
 		/// </summary>
 		public async void ProcessElementClick(Context context, string href, string hrefTarget, string onClick, object sender)
 		{
-			if (!string.IsNullOrWhiteSpace(onClick) && false.Equals(EvaluateScript(onClick, sender, null)))
+			object result = null;
+			try
+			{
+				result = EvaluateScript(onClick, sender, null);
+			}
+			catch
+			{
+			}
+			if (false.Equals(result))
 				return;
 			if (!string.IsNullOrEmpty(href))
 				await Navigation.TapNavigateAsync(context, href, hrefTarget);
