@@ -308,6 +308,19 @@ public string SupportEmailAddress = "support@schoolapp.example";
             return result;
         }
         /// <summary>
+        /// RequestPageAsync for a page that must be had: where every login failed, which leaves
+        /// it null, LoginFailedException is thrown.
+        /// </summary>
+        protected async Task<HtmlResponse> RequestSignedInPageAsync(LoginCredentials credentials, string url, Student student, CacheInfo cacheInfo)
+        {
+            HtmlResponse page = await RequestPageAsync(credentials, url, student, cacheInfo, true);
+            if (page == null)
+            {
+                throw new LoginFailedException();
+            }
+            return page;
+        }
+        /// <summary>
         /// Same retry and login loop as RequestPageAsync, but submits a form and throws
         /// LoginFailedException when all 5 tries fail.
         /// </summary>

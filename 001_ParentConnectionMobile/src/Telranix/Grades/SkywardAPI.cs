@@ -145,7 +145,7 @@ namespace Telranix.Grades
         /// </summary>
         protected override async Task<bool> SetSelectedStudentAsync(LoginCredentials credentials, Student student)
         {
-            HtmlResponse page = await GetPageAsync(credentials, "Home.aspx", null);
+            HtmlResponse page = await RequestSignedInPageAsync(credentials, "Home.aspx", null, new CacheInfo());
 
             HtmlForm form = page.Forms.FindForm(new string[] { "studentId" });
             form.SetElementValue("studentId", student.StudentId);
@@ -173,7 +173,7 @@ namespace Telranix.Grades
         /// </summary>
         public override async Task<Students> GetStudentsAsync(LoginCredentials credentials)
         {
-            HtmlResponse page = await GetPageAsync(credentials, "Home.aspx", null);
+            HtmlResponse page = await RequestSignedInPageAsync(credentials, "Home.aspx", null, new CacheInfo());
             Students students = new Students(credentials);
 
             foreach (HtmlNode row in page.Find("table#students tr.student"))
@@ -193,7 +193,7 @@ namespace Telranix.Grades
         /// </summary>
         public override async Task<Grades> GetGradesAsync(LoginCredentials credentials, Student student)
         {
-            HtmlResponse page = await GetPageAsync(credentials, "Gradebook.aspx", student);
+            HtmlResponse page = await RequestSignedInPageAsync(credentials, "Gradebook.aspx", student, new CacheInfo());
             Grades grades = new Grades(student);
             HtmlNodes headings = page.Find("table#grades th");
 
@@ -226,7 +226,7 @@ namespace Telranix.Grades
         /// </summary>
         public override async Task<AssignmentCategories> GetAssignmentGradesAsync(LoginCredentials credentials, CycleGrade cycleGrade)
         {
-            HtmlResponse page = await GetPageAsync(credentials, (string)cycleGrade.ExternalId, cycleGrade.Student);
+            HtmlResponse page = await RequestSignedInPageAsync(credentials, (string)cycleGrade.ExternalId, cycleGrade.Student, new CacheInfo());
             AssignmentCategories categories = new AssignmentCategories();
             AssignmentCategory category = null;
 
@@ -262,7 +262,7 @@ namespace Telranix.Grades
         /// </summary>
         public override async Task<AttendanceEvents> GetAttendanceEventsAsync(LoginCredentials credentials, Student student)
         {
-            HtmlResponse page = await GetPageAsync(credentials, "Attendance.aspx", student);
+            HtmlResponse page = await RequestSignedInPageAsync(credentials, "Attendance.aspx", student, new CacheInfo());
             SchoolYear schoolYear = new SchoolYear();
             AttendanceEvents attendanceEvents = new AttendanceEvents();
 
@@ -311,7 +311,7 @@ namespace Telranix.Grades
         /// </summary>
         private async Task<Assignments> GetAssignmentsAsync(LoginCredentials credentials, Student student, bool upcoming)
         {
-            HtmlResponse page = await GetPageAsync(credentials, "Assignments.aspx", student);
+            HtmlResponse page = await RequestSignedInPageAsync(credentials, "Assignments.aspx", student, new CacheInfo());
             SchoolYear schoolYear = new SchoolYear();
             Assignments assignments = new Assignments();
 
@@ -358,21 +358,6 @@ namespace Telranix.Grades
                     tempCourse.Grades.Add(gradeValue, externalId, CycleGradeTypes.Semester, 0, number);
                     break;
             }
-        }
-
-        /// <summary>
-        /// A signed-in page through the base request loop; a null page means every login failed.
-        /// </summary>
-        private async Task<HtmlResponse> GetPageAsync(LoginCredentials credentials, string url, Student student)
-        {
-            HtmlResponse page = await RequestPageAsync(credentials, url, student, new CacheInfo(), true);
-
-            if (page == null)
-            {
-                throw new LoginFailedException();
-            }
-
-            return page;
         }
 
         /// <summary>

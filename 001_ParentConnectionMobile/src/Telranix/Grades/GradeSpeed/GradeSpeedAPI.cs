@@ -99,22 +99,9 @@ namespace Telranix.Grades.GradeSpeed
             ClearCookies();
         }
 
-        /// <summary>
-        /// A signed-in page through the base request loop; a null page means every login failed.
-        /// </summary>
-        private async Task<HtmlResponse> GetPageAsync(LoginCredentials credentials, string url, Student student, CacheInfo cacheInfo)
-        {
-            HtmlResponse page = await RequestPageAsync(credentials, url, student, cacheInfo, true);
-            if (page == null)
-            {
-                throw new LoginFailedException();
-            }
-            return page;
-        }
-
         public override async Task<Students> GetStudentsAsync(LoginCredentials credentials)
         {
-            HtmlResponse page = await GetPageAsync(credentials, GradesPage, null, new CacheInfo());
+            HtmlResponse page = await RequestSignedInPageAsync(credentials, GradesPage, null, new CacheInfo());
             Students students = new Students(credentials);
             foreach (HtmlNode option in page.Find(StudentDropDown + " option"))
             {
@@ -135,7 +122,7 @@ namespace Telranix.Grades.GradeSpeed
         /// </summary>
         protected override async Task<bool> SetSelectedStudentAsync(LoginCredentials credentials, Student student)
         {
-            HtmlResponse page = await GetPageAsync(credentials, GradesPage, null, new CacheInfo());
+            HtmlResponse page = await RequestSignedInPageAsync(credentials, GradesPage, null, new CacheInfo());
             string dropDownName = page.Find(StudentDropDown).GetDecodedAttributeValue("name");
             SwitchStudentForm switchForm = new SwitchStudentForm(student.StudentId, dropDownName, page);
             if (switchForm.Form == null)
@@ -159,7 +146,7 @@ namespace Telranix.Grades.GradeSpeed
         /// </summary>
         public override async Task<Grades> GetGradesAsync(LoginCredentials credentials, Student student)
         {
-            HtmlResponse page = await GetPageAsync(credentials, GradesPage, student, new CacheInfo());
+            HtmlResponse page = await RequestSignedInPageAsync(credentials, GradesPage, student, new CacheInfo());
             Grades grades = new Grades(student);
             GradeCellDefinitions definitions = new GradeCellDefinitions();
             foreach (HtmlNode row in page.Find("table#tblGrades tr"))
@@ -226,7 +213,7 @@ namespace Telranix.Grades.GradeSpeed
             }
 
             GradeLinkDetail detail = new GradeLinkDetail(url);
-            HtmlResponse page = await GetPageAsync(credentials, url, cycleGrade.Student, new CacheInfo(detail.FileNameKey, TimeSpan.FromMinutes(15)));
+            HtmlResponse page = await RequestSignedInPageAsync(credentials, url, cycleGrade.Student, new CacheInfo(detail.FileNameKey, TimeSpan.FromMinutes(15)));
             foreach (HtmlNode block in page.Find("div.AssignmentClass"))
             {
                 AssignmentCategory category = new AssignmentCategory();
@@ -254,7 +241,7 @@ namespace Telranix.Grades.GradeSpeed
 
         public override async Task<AttendanceEvents> GetAttendanceEventsAsync(LoginCredentials credentials, Student student)
         {
-            HtmlResponse page = await GetPageAsync(credentials, AttendancePage, student, new CacheInfo());
+            HtmlResponse page = await RequestSignedInPageAsync(credentials, AttendancePage, student, new CacheInfo());
             AttendanceEvents events = new AttendanceEvents();
             AttendanceCellDefinitions definitions = new AttendanceCellDefinitions();
             SchoolYear schoolYear = new SchoolYear();

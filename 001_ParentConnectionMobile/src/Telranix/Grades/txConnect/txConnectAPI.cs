@@ -260,12 +260,8 @@ namespace Telranix.Grades.txConnect {
             return false;
         }
 
-        private async Task<HtmlResponse> GetMainPageAsync(LoginCredentials credentials, Student student) {
-            HtmlResponse page = await RequestPageAsync(credentials, MainPage, student, new CacheInfo(), true);
-            if (page == null) {
-                throw new LoginFailedException();
-            }
-            return page;
+        private Task<HtmlResponse> GetMainPageAsync(LoginCredentials credentials, Student student) {
+            return RequestSignedInPageAsync(credentials, MainPage, student, new CacheInfo());
         }
 
         private async Task<HtmlResponse> GetTabPageAsync(LoginCredentials credentials, Student student, string tabText) {
