@@ -2,6 +2,7 @@
 // data.json. Requests without an authid header are refused, as the real service does.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -27,6 +28,9 @@ namespace StandIn.Server
 
         /// <summary>False takes the grade portals down: their connections are dropped.</summary>
         public bool PortalsAvailable { get; set; } = true;
+
+        /// <summary>The grade portals by path, such as "gradespeed/", once built.</summary>
+        public Dictionary<string, Portal> Portals { get; } = new Dictionary<string, Portal>();
 
         public DistrictService(string dataPath)
         {
@@ -86,9 +90,9 @@ namespace StandIn.Server
             });
             api.MapGet("/GetBrandedGradeInfo", (HttpContext http, string district) => Cached(http, BrandedGradeInfo(http.Request, district)));
 
-            GradeSpeedPortal.Map(app, new Portal(this, "gradespeed/", "GradeSpeedSession"));
-            TxConnectPortal.Map(app, new Portal(this, "txconnect/", "TxConnectSession"));
-            SkywardPortal.Map(app, new Portal(this, "skyward/", "SkywardSession"));
+            GradeSpeedPortal.Map(app, Portals["gradespeed/"] = new Portal(this, "gradespeed/", "GradeSpeedSession"));
+            TxConnectPortal.Map(app, Portals["txconnect/"] = new Portal(this, "txconnect/", "TxConnectSession"));
+            SkywardPortal.Map(app, Portals["skyward/"] = new Portal(this, "skyward/", "SkywardSession"));
             PageRoutes.Map(app, api, this);
         }
 

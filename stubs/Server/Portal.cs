@@ -139,6 +139,15 @@ namespace StandIn.Server
             http.Response.Cookies.Delete(p_cookieName, new CookieOptions { Path = "/" });
         }
 
+        /// <summary>Changes the account's password and ends its sessions, as a portal does.</summary>
+        public void ChangePassword(string username, string password)
+        {
+            var account = Accounts.Single(a => a.Username == username);
+            account.Password = password;
+            foreach (var session in p_sessions.Where(s => s.Value.Account == account))
+                p_sessions.TryRemove(session.Key, out _);
+        }
+
         /// <summary>The date that lies the given number of days from today.</summary>
         public static DateTime Day(int offset)
         {

@@ -24,12 +24,13 @@ namespace ParentConnectionMobile.Tests
             p_phone = phone;
         }
 
-        /// <summary>Opens an href as the app's first page, with no saved account.</summary>
-        private async Task<string> OpenAsync(string href, string shows)
+        /// <summary>Opens an href as the app's first page, with no saved account unless kept.</summary>
+        private async Task<string> OpenAsync(string href, string shows, bool keepAccounts = false)
         {
             await p_phone.ShowFirstPageAsync(() =>
             {
-                AccountUtilities.ClearCredentials();
+                if (!keepAccounts)
+                    AccountUtilities.ClearCredentials();
                 MobileUI.Navigation.Navigating = false;
                 return MobileUI.Navigation.GetPageAsync(new Context(Config.GetAPIClient(), "", null), href);
             });
@@ -55,6 +56,27 @@ namespace ParentConnectionMobile.Tests
             await p_phone.TapAsync("toolbar Sign In", "row Manage Account | jlee");
             Assert.True(await Phone.CommandAsync("back"));
             await Phone.WaitForAsync(s => s.Contains("-- Account: jlee --") && s.Contains("-- Account: mgarcia --"));
+
+            // The portal refuses mgarcia's saved password: her account is dropped, jlee's still shows.
+            var portal = p_phone.Server.Service.Portals["gradespeed/"];
+            var printUnhandled = Phone.MainThread.UnhandledException;
+            Exception unhandled = null;
+            Phone.MainThread.UnhandledException = ex => unhandled = ex;
+            try
+            {
+                portal.ChangePassword("mgarcia", "changed");
+                await OpenAsync("branded:GetBrandedGradeInfo", "-- Account: jlee --", keepAccounts: true);
+                var districts = new Districts();
+                await districts.LoadDistrictsAsync(p_phone.Server.NewClient());
+                var saved = await p_phone.OnMainThreadAsync(() => AccountUtilities.LoadCredentials(districts));
+                Assert.Equal(new[] { "jlee" }, saved.Select(c => c.Username));
+                Assert.Null(unhandled);
+            }
+            finally
+            {
+                portal.ChangePassword("mgarcia", "Riverbend1!");
+                Phone.MainThread.UnhandledException = printUnhandled;
+            }
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using Telranix.Grades.Models;
 using Telranix.Grades;
 using ParentConnectionMobile.MobileUI;
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -173,7 +174,7 @@ namespace ParentConnectionMobile
             {
                 SetTitle("Students");
                 DisplayLoadingView();
-                foreach (LoginCredentials loginCredentials in credentialsCollection)
+                foreach (LoginCredentials loginCredentials in credentialsCollection.ToList())
                 {
                     // Accounts are fetched one after another. Each successful result appends a
                     // group through OnGetStudents.
