@@ -132,10 +132,7 @@ namespace ParentConnectionMobile.Tests
             await Phone.WaitForAsync(s => s.Contains("Unexcused absence"));
 
             await StartAsync("Lee, Hannah", "", "Grades", ("mgarcia", "changed"), ("jlee", "Lee-2026"));
-            var districts = new Districts();
-            await districts.LoadDistrictsAsync(p_phone.Server.NewClient());
-            var saved = await p_phone.OnMainThreadAsync(() => AccountUtilities.LoadCredentials(districts));
-            Assert.Equal(new[] { "jlee" }, saved.Select(c => c.Username));
+            Assert.Equal(new[] { "jlee" }, await p_phone.SavedUsernamesAsync());
         }
 
         [Fact]

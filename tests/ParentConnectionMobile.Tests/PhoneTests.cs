@@ -94,6 +94,14 @@ namespace ParentConnectionMobile.Tests
                 return Outputs.Any(o => o.Contains(text));
         }
 
+        /// <summary>The usernames of the accounts the app has saved, read as the app reads them.</summary>
+        public async Task<string[]> SavedUsernamesAsync()
+        {
+            var districts = new Districts();
+            await districts.LoadDistrictsAsync(Server.NewClient());
+            return (await OnMainThreadAsync(() => AccountUtilities.LoadCredentials(districts))).Select(c => c.Username).ToArray();
+        }
+
         public Task<T> OnMainThreadAsync<T>(Func<T> work)
         {
             T result = default;

@@ -66,10 +66,7 @@ namespace ParentConnectionMobile.Tests
             {
                 portal.ChangePassword("mgarcia", "changed");
                 await OpenAsync("branded:GetBrandedGradeInfo", "-- Account: jlee --", keepAccounts: true);
-                var districts = new Districts();
-                await districts.LoadDistrictsAsync(p_phone.Server.NewClient());
-                var saved = await p_phone.OnMainThreadAsync(() => AccountUtilities.LoadCredentials(districts));
-                Assert.Equal(new[] { "jlee" }, saved.Select(c => c.Username));
+                Assert.Equal(new[] { "jlee" }, await p_phone.SavedUsernamesAsync());
                 Assert.Null(unhandled);
             }
             finally
