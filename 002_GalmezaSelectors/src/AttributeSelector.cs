@@ -64,9 +64,9 @@ namespace Galmeza.Selectors
 
                 case AttributeSelectorOperator.MatchLanguage:
                     tempVal = selectable.GetAttributeValue(node, this.Name, null);
-                    // Splitting on '-' means a value such as "en-US" matches a selector value of
-                    // "en", and also one of "US".
-                    if (tempVal != null && tempVal.Split(new char[] { '-' }).Contains(this.Value, StringComparison.Ordinal))
+                    // The value is the selector value, or starts with it and a '-', so "en-US"
+                    // matches "en" but not "US".
+                    if (tempVal != null && (tempVal == this.Value || tempVal.StartsWith(this.Value + "-", StringComparison.Ordinal)))
                     {
                         return true;
                     }

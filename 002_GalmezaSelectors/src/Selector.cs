@@ -33,8 +33,8 @@ namespace Galmeza.Selectors
         }
 
         /// <summary>
-        /// When several input nodes share descendants or siblings, the same node can be added more
-        /// than once, because the only check before adding is MatchesNode.
+        /// Each node is added once, even when several input nodes share it as a descendant or
+        /// sibling.
         /// </summary>
         public List<T> GetMatchingNodes<T>(List<T> nodes, ISelectable<T> selectable)
         {
@@ -49,7 +49,7 @@ namespace Galmeza.Selectors
                         {
                             // matchingNodes is passed in so that :first can see what has already
                             // matched in this step.
-                            if (MatchesNode(matchingNodes, descendent, selectable))
+                            if (!matchingNodes.Contains(descendent) && MatchesNode(matchingNodes, descendent, selectable))
                             {
                                 matchingNodes.Add(descendent);
                             }
@@ -81,7 +81,7 @@ namespace Galmeza.Selectors
                         var generalSiblings = selectable.GetGeneralSiblings(node);
                         foreach (var sibling in generalSiblings)
                         {
-                            if (MatchesNode(matchingNodes, sibling, selectable))
+                            if (!matchingNodes.Contains(sibling) && MatchesNode(matchingNodes, sibling, selectable))
                             {
                                 matchingNodes.Add(sibling);
                             }
@@ -100,9 +100,8 @@ namespace Galmeza.Selectors
 
             if (!string.IsNullOrEmpty(this.TagName))
             {
-                // The tag name is compared ignoring case with the current culture, and '*' matches
-                // any tag.
-                match = this.TagName.Equals("*", StringComparison.CurrentCultureIgnoreCase) || this.TagName.Equals(selectable.GetTagName(node), StringComparison.CurrentCultureIgnoreCase);
+                // The tag name is compared ignoring case, and '*' matches any tag.
+                match = this.TagName.Equals("*", StringComparison.Ordinal) || this.TagName.Equals(selectable.GetTagName(node), StringComparison.OrdinalIgnoreCase);
 
                 if(!match)
                 {

@@ -31,6 +31,8 @@ namespace ParentConnectionMobile.Tests
             Assert.Single(html.Find("span:empty"));
             Assert.Equal("box wide", html.Find("div[id$=ain]").GetDecodedAttributeValue("class"));
             Assert.Equal(new[] { "1", "3" }, Texts(html.Find("ul").Find("li.a")));
+            Assert.Equal(new[] { "1", "2", "3", "4", "5" }, Texts(html.Find("* li")));
+            Assert.Equal(new[] { "2", "3", "4", "5" }, Texts(html.Find("li ~ li")));
         }
 
         [Fact]
