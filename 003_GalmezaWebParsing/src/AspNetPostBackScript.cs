@@ -118,9 +118,9 @@ namespace Galmeza.WebParsing
                             // otherwise the target and argument stay null.
                             if (dictionary.Keys.Contains("eventTarget") && dictionary.Keys.Contains("eventArgument") && dictionary.Keys.Contains("doPostBack") && Convert.ToBoolean(dictionary["doPostBack"]))
                             {
-                                p_isDoPostBack = true;
                                 p_eventTarget = (string)dictionary["eventTarget"];
                                 p_eventArgument = (string)dictionary["eventArgument"];
+                                p_isDoPostBack = true;
                             }
                         }
 
