@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -30,6 +31,9 @@ namespace StandIn.Phone
 
         /// <summary>Called when the queue has run dry.</summary>
         public Action Idle { get; set; }
+
+        /// <summary>The phone's language setting, which work on the main thread runs in.</summary>
+        public CultureInfo Culture { get; set; } = CultureInfo.CurrentCulture;
 
         public MainThread()
         {
@@ -94,6 +98,7 @@ namespace StandIn.Phone
                 }
                 try
                 {
+                    CultureInfo.CurrentCulture = Culture;
                     action();
                 }
                 catch (Exception ex)

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -73,6 +74,27 @@ namespace ParentConnectionMobile.Tests
         }
 
         [Fact]
+        public async Task CacheFileSplitsAtTheFirstBlankLine()
+        {
+            var cachePath = StandInServer.NewCachePath();
+            var client = p_server.NewClient(cachePath);
+            await client.GetAsync("GetCachedDistricts");
+            var uri = client.RelativeUri("GetCachedDistricts");
+            var fileName = new CachedHttpResponse(cachePath, "en-US", uri).FileName;
+
+            // Headers written with CRLF, as on Windows, before a body with two LFs in a row.
+            File.WriteAllText(fileName, "GET " + uri.AbsoluteUri + "\r\nCacheKey: k1\r\n\r\nline one\n\nline two");
+            Assert.Equal("line one\n\nline two", new CachedHttpResponse(cachePath, "en-US", uri).ResponseString);
+
+            // The blank line falls across the first 1024 bytes' end.
+            var headers = "GET " + uri.AbsoluteUri + "\nCacheKey: k1\nPad: ";
+            File.WriteAllText(fileName, headers + new string('a', 1023 - headers.Length) + "\n\nbody");
+            var cached = new CachedHttpResponse(cachePath, "en-US", uri);
+            Assert.True(cached.Exists);
+            Assert.Equal("body", cached.ResponseString);
+        }
+
+        [Fact]
         public async Task WithoutCacheTheErrorReachesTheCaller()
         {
             var offline = p_server.NewClient();
@@ -91,16 +113,24 @@ namespace ParentConnectionMobile.Tests
             var client = p_server.NewClient();
             var request = new AuthenticatedHttpRequest(client, HttpMethod.Post, "Form?x=1", new BinaryHttpRequestData("application/x-www-form-urlencoded", "a=1&b=2").GetContent());
 
+            // A phone set to German still signs the date as the server reads it.
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             var headers = await request.GetRequestHeaders();
             Assert.Equal("test-public-key", headers["authid"]);
             Assert.Equal("device-1", headers["deviceid"]);
             var text = new EncryptionBase(new PrivateKeyPair(TestKeys.PrivateKey)).Decrypt(headers["signature"]);
             Assert.StartsWith("requestDateUtc=", text);
+            var signed = DateTime.ParseExact(WebUtility.UrlDecode(text.Split('&')[0].Substring("requestDateUtc=".Length)), "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+            Assert.InRange(signed, DateTime.UtcNow.AddMinutes(-5), DateTime.UtcNow);
             Assert.EndsWith("&requestPathHash=" + WebUtility.UrlEncode(Hash.GetMD5HashBase64("/api/Form?x=1")) +
                 "&requestBodyHash=" + WebUtility.UrlEncode(Hash.GetMD5HashBase64(System.Text.Encoding.UTF8.GetBytes("a=1&b=2"))), text);
 
             var outside = new AuthenticatedHttpRequest(client, HttpMethod.Get, "http://elsewhere.test/x", null);
             Assert.Empty(await outside.GetRequestHeaders());
+
+            // With a key that cannot encrypt (a weak one), the request text is not sent in the clear.
+            client.PrivateKey = new string('A', 32) + "AAAAAAAAAAA=";
+            Assert.Null((await new AuthenticatedHttpRequest(client, HttpMethod.Get, "GetCachedDistricts", null).GetRequestHeaders())["signature"]);
         }
 
         [Fact]

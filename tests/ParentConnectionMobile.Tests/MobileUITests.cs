@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using ParentConnectionMobile.MobileUI;
@@ -83,6 +84,10 @@ namespace ParentConnectionMobile.Tests
             await Phone.MainThread.InvokeAsync(() => Xamarin.Forms.Application.Current.SendResume());
             await Phone.WaitForAsync(s => s.Contains("== News (awake) ==") && s.Contains("Gone to order lunch"));
 
+            // A new source for the included view is loaded in its place.
+            await Phone.MainThread.InvokeAsync(() => Xamarin.Forms.Form.GetChildren<DynamicContentView>(Screen.CurrentPage(Application.Current)).Single().Source = "GetView?id=news");
+            await Phone.WaitForAsync(s => s.Split("School News").Length == 3);
+
             await Phone.MainThread.InvokeAsync(() => ((ExtendedToolbarItem)((ContentPage)Screen.CurrentPage(Application.Current)).ToolbarItems.Single()).OnClick = "nosuchFunction();");
             await p_phone.TapAsync("toolbar Order Lunch", "== Lunch Order ==");
         }
@@ -106,6 +111,16 @@ namespace ParentConnectionMobile.Tests
             Assert.True(await Phone.CommandAsync("back"));
             await p_phone.TypeAsync("Student", "");
             await p_phone.TapAsync("[Send]", "Student is required.");
+
+            // A send that fails on its way is told, and the form is ready to send again.
+            Assert.True(await Phone.CommandAsync("back"));
+            var form = (Xamarin.Forms.Form)await ShownPageAsync();
+            var action = form.Action;
+            await Phone.MainThread.InvokeAsync(() => form.Action = "NoSuchForm");
+            Assert.Contains("404", await p_phone.TapAsync("[Send]", "[OK]"));
+            await p_phone.TapAsync("[OK]", "[Send]");
+            Assert.False(form.IsBusy);
+            await Phone.MainThread.InvokeAsync(() => form.Action = action);
         }
 
         [Fact]
@@ -146,6 +161,22 @@ namespace ParentConnectionMobile.Tests
             await p_phone.TapAsync("toolbar Share.png", "[Open in Maps]");
             await p_phone.TapAsync("[Open in Maps]", "pin Stadium");
             await Phone.WaitForAsync(_ => p_phone.Printed("[phone opens] geo:0,0?q=1500+Marilla+St"));
+            await BackToGridAsync();
+
+            // On a phone set to German the place's coordinates still read and share as given.
+            var culture = Phone.MainThread.Culture;
+            Phone.MainThread.Culture = new CultureInfo("de-DE");
+            try
+            {
+                await p_phone.TapAsync("[Main Office]", "pin Main Office | 100 Congress Ave, Austin, TX (30");
+                await p_phone.TapAsync("toolbar Share.png", "[Open in Maps]");
+                await p_phone.TapAsync("[Open in Maps]", "pin Main Office");
+                await Phone.WaitForAsync(_ => p_phone.Printed("[phone opens] geo:0,0?q=100+Congress+Ave%2c+Austin%2c+TX(30.265%2c-97.7437)"));
+            }
+            finally
+            {
+                Phone.MainThread.Culture = culture;
+            }
         }
 
         [Fact]

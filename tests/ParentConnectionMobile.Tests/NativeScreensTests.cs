@@ -133,6 +133,22 @@ namespace ParentConnectionMobile.Tests
 
             await StartAsync("Lee, Hannah", "", "Grades", ("mgarcia", "changed"), ("jlee", "Lee-2026"));
             Assert.Equal(new[] { "jlee" }, await p_phone.SavedUsernamesAsync());
+
+            // Switching to an account whose password changed tells so, and so does a Try Again.
+            await StartAsync("Garcia, Sofia", "", "Grades", ("mgarcia", "Riverbend1!"), ("jlee", "Lee-2026"));
+            var portal = p_phone.Server.Service.Portals["gradespeed/"];
+            portal.ChangePassword("jlee", "changed");
+            try
+            {
+                Assert.True(await Phone.CommandAsync("menu"));
+                await p_phone.TapAsync("row jlee", "[Try Again]");
+                await p_phone.TapAsync("[Try Again]", "[Try Again]");
+                Assert.Equal(new[] { "mgarcia" }, await p_phone.SavedUsernamesAsync());
+            }
+            finally
+            {
+                portal.ChangePassword("jlee", "Lee-2026");
+            }
         }
 
         [Fact]

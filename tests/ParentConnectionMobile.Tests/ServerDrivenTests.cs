@@ -68,10 +68,24 @@ namespace ParentConnectionMobile.Tests
                 await OpenAsync("branded:GetBrandedGradeInfo", "-- Account: jlee --", keepAccounts: true);
                 Assert.Equal(new[] { "jlee" }, await p_phone.SavedUsernamesAsync());
                 Assert.Null(unhandled);
+
+                // With the portal down the error shows, and Try Again loads the students once it is back.
+                p_phone.Server.Service.PortalsAvailable = false;
+                await OpenAsync("branded:GetBrandedGradeInfo", "[Try Again]", keepAccounts: true);
+                p_phone.Server.Service.PortalsAvailable = true;
+                await p_phone.TapAsync("[Try Again]", "-- Account: jlee --");
+
+                // When the last account is refused too, the sign-in shows.
+                portal.ChangePassword("jlee", "changed");
+                await OpenAsync("branded:GetBrandedGradeInfo", "[Username: ]", keepAccounts: true);
+                Assert.Empty(await p_phone.SavedUsernamesAsync());
+                Assert.Null(unhandled);
             }
             finally
             {
                 portal.ChangePassword("mgarcia", "Riverbend1!");
+                portal.ChangePassword("jlee", "Lee-2026");
+                p_phone.Server.Service.PortalsAvailable = true;
                 Phone.MainThread.UnhandledException = printUnhandled;
             }
         }

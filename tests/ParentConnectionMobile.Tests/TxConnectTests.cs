@@ -148,6 +148,7 @@ namespace ParentConnectionMobile.Tests
             "</tr></table></td></tr><tr><td class='tab_titles'><table><tr>" +
             "<td class='active_tab'><a href='#'>Grades</a></td><td class='spacer'><a href='#'>Help</a></td>" +
             "<td class='tab'><a href='#' onclick=\"__doPostBack('t$lnkAttendance','')\">Attendance</a></td>" +
+            "<td class='tab'><a onclick=\"__doPostBack('t$lnkSchedule','')\">Schedule</a></td>" +
             "</tr></table></td></tr></table>" +
             "<select id='m_ddlSemester' name='m$ddlSemester' onchange=\"__doPostBack('m$ddlSemester','')\">" +
             "<option value='all'>All</option><option value='1'>Fall</option><option value='2' selected>Spring</option></select>" +
@@ -157,11 +158,12 @@ namespace ParentConnectionMobile.Tests
         public void TabsTellSelectedFromUnselected()
         {
             var tabs = new Tabs(null, null, Snippet);
-            Assert.Equal(new[] { "Grades", "Attendance" }, tabs.Select(t => t.Text));
+            Assert.Equal(new[] { "Grades", "Attendance", "Schedule" }, tabs.Select(t => t.Text));
             Assert.True(tabs.FindTabWithText("grades").Selected);
             var attendance = tabs.FindTabWithText("Attendance");
             Assert.False(attendance.Selected);
             Assert.Equal("t$lnkAttendance", attendance.GetForm().GetElementValue("__EVENTTARGET"));
+            Assert.Equal("t$lnkSchedule", tabs.FindTabWithText("Schedule").GetForm().GetElementValue("__EVENTTARGET"));
         }
 
         [Fact]

@@ -347,19 +347,26 @@ namespace ParentConnectionMobile
             p_studentGroups.Add(new StudentGroup(students));
         }
 
+        /// <summary>
+        /// A failed fetch shows the error, with a retry that loads every account again.
+        /// </summary>
         private void OnError(LoginCredentials credentials, Page page, GradeAPIManager gradeAPI, Exception ex)
         {
+            Content = new ErrorView(ErrorView.GetErrrorMessage(ex, ErrorView.DefaultMessage), "Try Again", RetryLoad);
         }
 
-        private void RetryLoad()
+        private async Task RetryLoad()
         {
+            Content = p_baseLayout;
+            await InitCredentialsAsync(p_credentialsCollection);
         }
 
         /// <summary>
         /// A failed sign-in removes that account from its collection and saves the change, so the
-        /// app does not retry it on the next start.
+        /// app does not retry it on the next start. When no account is left, the sign-in view is
+        /// shown.
         /// </summary>
-        public void OnLoginFailed(LoginCredentials credentials, Page page, GradeAPIManager gradeAPI, Exception ex)
+        public async void OnLoginFailed(LoginCredentials credentials, Page page, GradeAPIManager gradeAPI, Exception ex)
         {
             LoginCredentialsCollection credentialsCollection = credentials.Parent;
             int userIndex = credentialsCollection.IndexOf(credentials.UserId);
@@ -367,6 +374,8 @@ namespace ParentConnectionMobile
             {
                 credentialsCollection.RemoveAt(userIndex);
                 AccountUtilities.SaveCredentials(credentialsCollection);
+                if (credentialsCollection.Count == 0)
+                    await InitCredentialsAsync(credentialsCollection);
             }
         }
 

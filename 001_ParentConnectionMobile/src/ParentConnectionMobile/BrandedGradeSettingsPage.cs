@@ -15,6 +15,7 @@ namespace ParentConnectionMobile
         public BrandedGradeSettingsPage(NavigationPage navigationPage, LoginCredentialsCollection credentials, CredentialsChangedDelegate onCredentialsChanged)
         {
             p_navigationPage = navigationPage;
+            OnCredentialsChanged = onCredentialsChanged;
             Init(credentials);
         }
 

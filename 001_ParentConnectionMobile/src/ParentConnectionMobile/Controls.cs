@@ -75,8 +75,10 @@ namespace ParentConnectionMobile
 
             if (propertyName == SourceProperty.PropertyName)
             {
-                // Until a context arrives, this call finds context null and clears Content.
-                // SetContextAsync then loads the current Source.
+                // A new source is loaded even after an earlier one was. Until a context arrives,
+                // this call finds context null and clears Content; SetContextAsync then loads the
+                // current Source.
+                contentLoaded = false;
                 LoadContent(p_context, Source);
             }
         }
@@ -125,9 +127,9 @@ namespace ParentConnectionMobile
         /// <param name="source">Source.</param>
         private async Task LoadContentAsync(Context context, string source)
         {
-            // Loads at most once per instance, because contentLoaded is never reset here. After
-            // the first successful load, a later call (including one from a Source change) takes
-            // the else branch and clears Content.
+            // Loads each source once: contentLoaded is reset only by a Source change, so setting
+            // the context again keeps the loaded content. Content is cleared only while nothing is
+            // loaded.
             if ((context != null) && (!String.IsNullOrEmpty(source)) && (!contentLoaded))
             {
                 // A failed fetch or build leaves the previous Content and keeps contentLoaded
@@ -148,7 +150,7 @@ namespace ParentConnectionMobile
                     
                 }
             }
-            else
+            else if (!contentLoaded)
             {
                 Content = null;
             }

@@ -246,11 +246,11 @@ namespace ParentConnectionMobile
 			{
 				if (p_useNamedSize)
 				{
-					return Font.OfSize(p_fontFamily, p_namedSize);
+					return Font.OfSize(p_fontFamily, p_namedSize).WithAttributes(FontAttributes);
 				}
 				else
 				{
-					return Font.OfSize(p_fontFamily, p_fontSize);
+					return Font.OfSize(p_fontFamily, p_fontSize).WithAttributes(FontAttributes);
 				}
 			}
 			else

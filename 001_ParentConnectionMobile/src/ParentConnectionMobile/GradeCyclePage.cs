@@ -37,9 +37,9 @@ namespace ParentConnectionMobile
                     p_credentials,
                     p_gradeAPI,
                     p_cycle);
-                // Only handlers already attached to Refresh are forwarded; at construction time,
-                // inside the constructor, there are none yet.
-                gradeCycleView.Refresh += Refresh;
+                // OnRefresh raises Refresh with the handlers attached at that time, including
+                // those added after the constructor.
+                gradeCycleView.Refresh += OnRefresh;
                 Content = gradeCycleView;
             }
         }

@@ -28,9 +28,9 @@ namespace ParentConnectionMobile
             p_cycleGrade = cycleGrade;
             p_credentials = credentials;
 
-            // The flag is only ever set on non-Android platforms whose OS version check for 8
-            // fails; on Android it is always false.
-            if (Device.OS == TargetPlatform.Other)
+            // The flag is only ever set on iOS when the OS version check for 8 fails; elsewhere it
+            // is always false.
+            if (Device.OS == TargetPlatform.iOS)
             {
                 DeviceInfo di = new DeviceInfo();
                 if (!di.CheckOSVersion(8))
@@ -136,6 +136,13 @@ namespace ParentConnectionMobile
             }
 
             p_pageVisible = true;
+
+            // Assignments that arrived while the page was hidden are shown now, as the loading
+            // footer tells.
+            if (p_assignments != null && p_assignmentsListView.Footer != null)
+            {
+                OnAssignmentGradesReceivedCallback(p_credentials, this, p_gradeAPI, null, p_cycleGrade, p_assignments);
+            }
 
             // Visibility is set before OnShow so a quick callback can fill the list.
             OnShow();

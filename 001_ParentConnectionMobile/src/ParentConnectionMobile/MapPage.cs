@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using Xamarin.Forms;
@@ -66,7 +67,7 @@ namespace ParentConnectionMobile
 			double latitude = 0, longitude = 0;
 			bool geocode = true;
 			if (!String.IsNullOrEmpty (ll.LeftPart) && !String.IsNullOrEmpty (ll.RightPart)) {
-				if (Double.TryParse (ll.LeftPart, out latitude) && Double.TryParse (ll.RightPart, out longitude)) {
+				if (Double.TryParse (ll.LeftPart, NumberStyles.Float, CultureInfo.InvariantCulture, out latitude) && Double.TryParse (ll.RightPart, NumberStyles.Float, CultureInfo.InvariantCulture, out longitude)) {
 					geocode = false;
 				}
 			}
@@ -207,9 +208,7 @@ namespace ParentConnectionMobile
 			sb.Append (HttpUtility.UrlEncode (p_address));
 			if (!p_geocoded) {
 				sb.Append ("&ll=");
-				// The coordinates are formatted with the current culture, so in locales with a
-				// decimal comma the text looks like "1,5,2,5" before it is encoded.
-				sb.Append (HttpUtility.UrlEncode (p_latitude + "," + p_longitude));
+				sb.Append (HttpUtility.UrlEncode (p_latitude.ToString (CultureInfo.InvariantCulture) + "," + p_longitude.ToString (CultureInfo.InvariantCulture)));
 			}
 			return sb.ToString ();
 		}
@@ -221,7 +220,7 @@ namespace ParentConnectionMobile
 			sb.Append (HttpUtility.UrlEncode (p_address));
 			if (!p_geocoded) {
 				sb.Append ("&ll=");
-				sb.Append (HttpUtility.UrlEncode (p_latitude + "," + p_longitude));
+				sb.Append (HttpUtility.UrlEncode (p_latitude.ToString (CultureInfo.InvariantCulture) + "," + p_longitude.ToString (CultureInfo.InvariantCulture)));
 			}
 			return sb.ToString ();
 		}
@@ -233,7 +232,7 @@ namespace ParentConnectionMobile
 			sb.Append (HttpUtility.UrlEncode (p_address));
 			if (!p_geocoded) {
 				sb.Append ("&ll=");
-				sb.Append (HttpUtility.UrlEncode (p_latitude + "," + p_longitude));
+				sb.Append (HttpUtility.UrlEncode (p_latitude.ToString (CultureInfo.InvariantCulture) + "," + p_longitude.ToString (CultureInfo.InvariantCulture)));
 			}
 			return sb.ToString ();
 		}	
@@ -246,7 +245,7 @@ namespace ParentConnectionMobile
 		{
 			string q = p_address;
 			if (!p_geocoded) {
-				q += "(" + p_latitude + "," + p_longitude + ")";
+				q += "(" + p_latitude.ToString (CultureInfo.InvariantCulture) + "," + p_longitude.ToString (CultureInfo.InvariantCulture) + ")";
 			}
 			return "geo:0,0?q=" + HttpUtility.UrlEncode (q);
 		}

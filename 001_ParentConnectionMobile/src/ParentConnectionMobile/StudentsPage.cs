@@ -272,7 +272,8 @@ namespace ParentConnectionMobile
 
 		public void OnGetStudentsLoginFailed ( LoginCredentials credentials, Page page, GradeAPIManager gradeAPI, Exception ex )
 		{
-			// If the login failed, remove the credentials from the list and alert the user
+			// If the login failed, remove the credentials from the list and alert the user, also
+			// when a retry fails with credentials already removed
 			
 			var credentialsCollection = credentials.Parent;
 			int index = credentialsCollection.IndexOf(credentials.UserId);
@@ -280,9 +281,8 @@ namespace ParentConnectionMobile
 			{
 				credentialsCollection.RemoveAt(index);
 				AccountUtilities.SaveCredentials(credentialsCollection);
-
-				p_parent.Detail = new LogoNavigationPage(new ErrorPage("Login Error", ex, "Try Again", RetryLoadAsync), "Login Error");
 			}
+			p_parent.Detail = new LogoNavigationPage(new ErrorPage("Login Error", ex, "Try Again", RetryLoadAsync), "Login Error");
 		}
 
 		async Task RetryLoadAsync ()

@@ -57,7 +57,6 @@ namespace ParentConnectionMobile
 						//this style does not already exist, load it
 						AddStyle(new Style(child));
 					}
-					Add(new Style(child));
 				}
 			}
 		}

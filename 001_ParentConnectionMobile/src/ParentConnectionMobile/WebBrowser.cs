@@ -22,6 +22,8 @@ namespace ParentConnectionMobile
         BottomToolbarButton p_refreshButton;
         bool p_navigating = false;
         bool p_overrideTitle = false;
+        bool p_shown = true;
+        bool p_timerRunning = true;
         Jint.Engine p_scriptEngine;
         string p_onLoadScript = "";
         string p_onLoadUrl = "";
@@ -136,10 +138,10 @@ namespace ParentConnectionMobile
 					{
 						// Detect Google redirect
 						string googleUrl = p_webView.GetUrl();
-						if (!string.IsNullOrEmpty(url))
+						if (!string.IsNullOrEmpty(googleUrl))
 						{
 							string remainingUrl = null;
-							if (ExtendedWebView.DecodeGoogleDocsUrl(url, ref remainingUrl))
+							if (ExtendedWebView.DecodeGoogleDocsUrl(googleUrl, ref remainingUrl))
 								googleUrl = remainingUrl;
 
 							ShareLink(googleUrl);
@@ -189,16 +191,37 @@ namespace ParentConnectionMobile
             return Uri.Compare(start, page, UriComponents.SchemeAndServer, UriFormat.SafeUnescaped, StringComparison.OrdinalIgnoreCase) == 0;
         }
 
+        /// <summary>
+        /// The title timer stops while the page is not shown; OnAppearing starts it again.
+        /// </summary>
         bool TimerElapsed()
         {
             try
             {
-                return RefreshButtons();
+                p_timerRunning = p_shown && RefreshButtons();
             }
             catch
             {
-                return false;
+                p_timerRunning = false;
             }
+            return p_timerRunning;
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            p_shown = true;
+            if (!p_timerRunning)
+            {
+                p_timerRunning = true;
+                Device.StartTimer(new TimeSpan(0, 0, 1), TimerElapsed);
+            }
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            p_shown = false;
         }
 
         void ShareLink(string url)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -61,7 +62,7 @@ namespace Galmeza.WebAPIClient {
                 }
             }
 
-            string requestDateUtc = DateTime.UtcNow.ToString();
+            string requestDateUtc = DateTime.UtcNow.ToString(CultureInfo.InvariantCulture);
             StringBuilder signatureData = new StringBuilder();
             signatureData.Append("requestDateUtc=");
             signatureData.Append(WebUtility.UrlEncode(requestDateUtc));

@@ -412,11 +412,22 @@ namespace Galmeza.WebAPIClient {
                 if (read <= 0)
                     break;
 
+                // The earliest separator in the chunk ends the headers, whichever kind it is.
+                int first = -1;
+                byte[] found = null;
                 foreach (byte[] separator in separators) {
                     int index = this.GetSplitPosition(buffer, read, separator);
-                    if (index > -1)
-                        return chunkStart + index + separator.Length;
+                    if (index > -1 && (first == -1 || index < first)) {
+                        first = index;
+                        found = separator;
+                    }
                 }
+                if (found != null)
+                    return chunkStart + first + found.Length;
+
+                // The next chunk starts 3 bytes back, so a separator across the boundary is found.
+                if (read == bufferSize)
+                    stream.Position -= 3;
             }
 
             return -1L;

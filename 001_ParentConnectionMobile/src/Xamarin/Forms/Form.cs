@@ -210,14 +210,11 @@ namespace Xamarin.Forms
 				}
 				else if(element is MultiPage<Page>)
 				{
-					// The cast back to BindableObject sends this to the single-element overload,
-					// which lands on the same branch again without descending into the child
-					// pages.
-					GetChildren(elements, (BindableObject)(MultiPage<Page>)element);
+					GetChildren(elements, ((MultiPage<Page>)element).Children);
 				}
 				else if(element is MultiPage<ContentPage>)
 				{
-					GetChildren(elements, (BindableObject)(MultiPage<ContentPage>)element);
+					GetChildren(elements, ((MultiPage<ContentPage>)element).Children);
 				}
 				else if(element is NavigationPage)
 				{
@@ -313,35 +310,41 @@ namespace Xamarin.Forms
 					}
 
 					CachedHttpResponse response = null;
-					if(postRequest)
+					try
 					{
-						
-						response = await Context.APIClient.PostAsync(url, new BinaryHttpRequestData(this.ContentType, content));
-					}
-					else
-					{
-						// The existing query is discarded, not merged, so Action parameters must
-						// be sent as hidden fields instead.
-						int queryIndex = url.IndexOf("?", StringComparison.Ordinal);
-						if(queryIndex > -1)
+						if(postRequest)
 						{
-							// strip off query
-							url = url.Substring(0, queryIndex);
+						
+							response = await Context.APIClient.PostAsync(url, new BinaryHttpRequestData(this.ContentType, content));
 						}
-						url = url + "?" + content;
-						response = await Context.APIClient.GetAsync(url);
+						else
+						{
+							// The existing query is discarded, not merged, so Action parameters must
+							// be sent as hidden fields instead.
+							int queryIndex = url.IndexOf("?", StringComparison.Ordinal);
+							if(queryIndex > -1)
+							{
+								// strip off query
+								url = url.Substring(0, queryIndex);
+							}
+							url = url + "?" + content;
+							response = await Context.APIClient.GetAsync(url);
+						}
+
+
+						if(response != null)
+						{
+							// The GET url here includes the form data, while a POST passes Action
+							// unchanged.
+							await PageUtilities.GetPageAsync(Context, url, response);
+						}
 					}
-
-
-					if(response != null)
+					catch(Exception ex)
 					{
-						// The GET url here includes the form data, while a POST passes Action
-						// unchanged.
-						await PageUtilities.GetPageAsync(Context, url, response);
+						// A failed send is told to the user and leaves the form as it was.
+						await DisplayAlert("", ex.Message, "OK");
 					}
 
-					// Skipped if a request throws, since there is no finally, so IsBusy stays
-					// true.
 					this.IsBusy = false;
 				}
 			}

@@ -56,9 +56,9 @@ namespace Xamarin.Forms
 		}
 		public bool Remove(TKey key)
 		{
-			// The indexer throws for a missing key before anything is removed, so Remove of an
-			// absent key throws instead of returning false.
-			var value = this._dictionary[key];
+			TValue value;
+			if(!this._dictionary.TryGetValue(key, out value))
+				return false;
 			var result = this._dictionary.Remove(key);
 			this.OnNotifyRemove(new KeyValuePair<TKey, TValue>(key, value));
 			return result;

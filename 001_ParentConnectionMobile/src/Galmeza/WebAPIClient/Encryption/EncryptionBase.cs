@@ -26,7 +26,8 @@ namespace Galmeza.WebAPIClient.Encryption {
         }
 
         /// <summary>
-        /// Encrypts a string to base64. Returns the input when it is empty or encryption fails.
+        /// Encrypts a string to base64. Returns the input when it is empty, or null when encryption
+        /// fails.
         /// </summary>
         public string Encrypt(string stringToEncrypt) {
             try {
@@ -35,7 +36,7 @@ namespace Galmeza.WebAPIClient.Encryption {
 
                 return Convert.ToBase64String(this.p_encrypt(Encoding.UTF8.GetBytes(stringToEncrypt)));
             } catch {
-                return stringToEncrypt;
+                return null;
             }
         }
 

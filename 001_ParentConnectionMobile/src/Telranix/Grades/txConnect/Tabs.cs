@@ -47,13 +47,10 @@ namespace Telranix.Grades.txConnect {
                         if (!string.IsNullOrWhiteSpace(name)) {
                             name = name.Trim();
                             string href = linkNode.GetDecodedAttributeValue("href");
-                            // The onclick script replaces the href only when an href exists; a
-                            // link with just onclick ends up with an empty href.
-                            if (!string.IsNullOrWhiteSpace(href)) {
-                                string onclick = linkNode.GetDecodedAttributeValue("onclick");
-                                if (!string.IsNullOrEmpty(onclick)) {
-                                    href = "javascript:" + onclick;
-                                }
+                            // An onclick script is what the tab follows, with or without an href.
+                            string onclick = linkNode.GetDecodedAttributeValue("onclick");
+                            if (!string.IsNullOrEmpty(onclick)) {
+                                href = "javascript:" + onclick;
                             }
                             if (!string.IsNullOrWhiteSpace(href)) {
                                 href = href.Trim();
