@@ -161,14 +161,16 @@ namespace ParentConnectionMobile
 
         /// <summary>
         /// Rebuilds the page from a credentials collection; called at start and whenever the
-        /// settings page reports a change. p_listView is set to null before the students are
-        /// fetched, so the next result rebuilds the list.
+        /// settings page reports a change. The old list is taken out and p_listView set to null
+        /// before the students are fetched, so the next result rebuilds the list.
         /// </summary>
         private async Task InitCredentialsAsync(LoginCredentialsCollection credentialsCollection)
         {
             p_credentialsCollection = credentialsCollection;
             p_studentGroups.Clear();
             ToolbarItems.Clear();
+            if (p_listView != null)
+                p_baseLayout.Children.Remove(p_listView);
             p_listView = null;
             if (credentialsCollection.Count > 0)
             {

@@ -62,7 +62,7 @@ namespace ParentConnectionMobile
 
 		public bool ContainsProperty(string key)
 		{
-			return p_account.Properties.ContainsKey(key);
+			return p_account != null && p_account.Properties.ContainsKey(key);
 		}
 
 		public bool SetPropertyValue(string key, string value)

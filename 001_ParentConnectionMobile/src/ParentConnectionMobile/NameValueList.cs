@@ -39,9 +39,7 @@ namespace ParentConnectionMobile
 		public NameValueList()
 		{
 			p_items = new List<NameValue<T>>();
-			// Converting null succeeds for reference types such as string; for a non-nullable
-			// value type, ChangeType throws here.
-			p_globalDefaultValue = ConvertToGeneric(null);
+			p_globalDefaultValue = default(T);
 		}
 
 		/// <summary>

@@ -216,7 +216,7 @@ namespace ParentConnectionMobile
 		});
 
 		public static readonly BindableProperty PagerDotSizeProperty =
-			BindableProperty.Create("PagerDotSize", typeof(double), typeof(PagerIndicatorDots), PagerIndicatorDots.DotSizeProperty.DefaultValue, BindingMode.OneWay, null, (bindable, oldValue, newValue) => {
+			BindableProperty.Create("PagerDotSize", typeof(double), typeof(PagedCarouselLayout), PagerIndicatorDots.DotSizeProperty.DefaultValue, BindingMode.OneWay, null, (bindable, oldValue, newValue) => {
 			PagedCarouselLayout control = (PagedCarouselLayout)bindable;
 			double val = (double)newValue;
 			control.p_dots.DotSize = val;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Reflection;
@@ -40,9 +41,7 @@ namespace ParentConnectionMobile
         if (!String.IsNullOrEmpty(url))
         {
           url = context.APIClient.RelativeUrl(url);
-          // Convert.ToString uses the current culture, so the scale text follows the device's
-          // decimal separator.
-          return UrlUtilities.ChangeQueryString(new Uri(url), "scale", Convert.ToString(GetImageScale()));
+          return UrlUtilities.ChangeQueryString(new Uri(url), "scale", Convert.ToString(GetImageScale(), CultureInfo.InvariantCulture));
         }
       }
       catch

@@ -51,7 +51,10 @@ namespace ParentConnectionMobile
       }
       if (iCommits > 0)
       {
-        prefs.Commit();
+        if (!prefs.Commit())
+        {
+          bReturn = false;
+        }
       }
       return bReturn;
     }

@@ -188,8 +188,7 @@ namespace ParentConnectionMobile
 
     public static bool operator <(VersionInfo x, VersionInfo y)
     {
-      // Unlike the other operators this calls the instance method, so a null left side throws.
-      return x.CompareTo(y) == -1;
+      return CompareVersion(x, y) == -1;
     }
 
     public static bool operator <=(VersionInfo x, VersionInfo y)

@@ -75,6 +75,7 @@ namespace Galmeza.WebAPIClient {
                 string fileName = this.GetCacheFileName(cachePath, language, request.Uri);
                 if (string.IsNullOrEmpty(fileName))
                     return;
+                this.FileName = fileName;
 
                 try {
                     if (File.Exists(fileName))
@@ -230,6 +231,10 @@ namespace Galmeza.WebAPIClient {
         /// </summary>
         public void ClearHeaders() {
             this.ResponseHeaders.Clear();
+            this.p_cacheTTL = 0;
+            this.p_cacheKey = null;
+            this.p_imageCachingEnabled = true;
+            this.p_imageCacheValidity = TimeSpan.FromDays(180d);
             this.p_cacheTTLInitialized = false;
             this.p_cacheKeyInitialized = false;
             this.p_imageCachingEnabledInitialized = false;

@@ -142,7 +142,7 @@ namespace Telranix.Grades
         // find the closest district by a latitude/longitude coordinate
         public int GetNearest(LatLong position, bool openEnrollment)
         {
-            int nearestDistrictIndex = 0;
+            int nearestDistrictIndex = -1;
             double nearestDistance = 0;
             bool nearestDistrictFound = false;
             for (int i = 0; i < this.Count; i++)

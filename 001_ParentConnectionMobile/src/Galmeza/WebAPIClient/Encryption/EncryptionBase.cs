@@ -58,11 +58,12 @@ namespace Galmeza.WebAPIClient.Encryption {
         /// Encrypts bytes.
         /// </summary>
         public byte[] p_encrypt(byte[] data) {
-            TripleDESCryptoServiceProvider provider = new TripleDESCryptoServiceProvider();
+            using TripleDESCryptoServiceProvider provider = new TripleDESCryptoServiceProvider();
             provider.Key = this.p_keyPair.Key;
             provider.IV = this.p_keyPair.IV;
             provider.Mode = CipherMode.CBC;
-            return provider.CreateEncryptor().TransformFinalBlock(data, 0, data.Length);
+            using ICryptoTransform encryptor = provider.CreateEncryptor();
+            return encryptor.TransformFinalBlock(data, 0, data.Length);
         }
 
         /// <summary>
@@ -95,11 +96,12 @@ namespace Galmeza.WebAPIClient.Encryption {
         }
 
         private byte[] p_decrypt(byte[] data) {
-            TripleDESCryptoServiceProvider provider = new TripleDESCryptoServiceProvider();
+            using TripleDESCryptoServiceProvider provider = new TripleDESCryptoServiceProvider();
             provider.Key = this.p_keyPair.Key;
             provider.IV = this.p_keyPair.IV;
             provider.Mode = CipherMode.CBC;
-            return provider.CreateDecryptor().TransformFinalBlock(data, 0, data.Length);
+            using ICryptoTransform decryptor = provider.CreateDecryptor();
+            return decryptor.TransformFinalBlock(data, 0, data.Length);
         }
 
         private byte[] CopyByteArray(byte[] data) {

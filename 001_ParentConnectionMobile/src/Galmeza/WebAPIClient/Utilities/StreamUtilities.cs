@@ -19,7 +19,7 @@ namespace Galmeza.WebAPIClient.Utilities {
         /// </summary>
         public static byte[] StreamToByteArray(Stream stream, int size) {
             if (!stream.CanSeek)
-                return StreamToByteArray(CopyNonSeekableStream(stream));
+                return StreamToByteArray(CopyNonSeekableStream(stream), size);
 
             stream.Position = 0L;
             if (size == 0)
