@@ -165,12 +165,12 @@ namespace Galmeza.Selectors
             }
 
             //Loop through all the selectors, return true as soon as one of them matches
-            foreach (var selector in p_rootSelector)
+            foreach (var hierarchy in p_rootSelector)
             {
                 bool selectorMatch = false;
-                foreach (var hierarchy in selector)
+                foreach (var selector in hierarchy)
                 {
-                    if (hierarchy.MatchesNode(currentNodes, node, selectable))
+                    if (selector.MatchesNode(currentNodes, node, selectable))
                     {
                         selectorMatch = true;
                     }
