@@ -79,12 +79,12 @@ namespace Galmeza.WebParsing
                     System.Collections.Generic.Dictionary<string, string> labelsById = new System.Collections.Generic.Dictionary<string, string>();
 
                     // Set up label items, these are used for option titles usually.
-                    foreach (var htmlInput in htmlFormNode.Find("label[for]"))
+                    foreach (var htmlLabel in htmlFormNode.Find("label[for]"))
                     {
-                        string nodeId = htmlInput.GetDecodedAttributeValue("for", "");
+                        string nodeId = htmlLabel.GetDecodedAttributeValue("for", "");
                         if (!string.IsNullOrEmpty(nodeId))
                         {
-                            string nodeTitle = htmlInput.InnerTextImmediate();
+                            string nodeTitle = htmlLabel.InnerTextImmediate();
                             // Only the label's own direct text counts, and the first label for an
                             // id wins; later duplicates are ignored.
                             if (!string.IsNullOrEmpty(nodeTitle) && !labelsById.ContainsKey(nodeId))
