@@ -388,7 +388,7 @@ namespace DRAROTIX.DirectoryServices
 
         public RDN this[int index]
         {
-            get { return ((RDN)rDNs[index]); }
+            get { return rDNs[index]; }
         }
 
         public IEnumerator GetEnumerator()
