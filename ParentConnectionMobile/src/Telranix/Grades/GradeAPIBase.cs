@@ -345,8 +345,7 @@ public string SupportEmailAddress = "support@schoolapp.example";
                         // loops.
                         if (!string.IsNullOrEmpty(result.RedirectUrl))
                         {
-                            string url = result.RedirectUrl;
-                            result = await GetHtmlAsync(url, true, credentials, student, cacheInfo, allowRedirect);
+                            result = await GetHtmlAsync(result.RedirectUrl, true, credentials, student, cacheInfo, allowRedirect);
                         }
                         if (IsLoggedIn(credentials, result))
                         {

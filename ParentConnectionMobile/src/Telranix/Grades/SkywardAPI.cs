@@ -42,9 +42,7 @@ namespace Telranix.Grades
                 if (districtUrl.LoginType == LoginTypes.Parent && !string.IsNullOrEmpty(districtUrl.Url))
                 {
                     //  Get the login page
-                    HtmlResponse htmlResponse = await GetHtmlAsync(districtUrl.Url);
-
-                    Html page = htmlResponse;
+                    Html page = await GetHtmlAsync(districtUrl.Url);
 
                     // Empty credentials are passed because only the form's presence matters here.
                     HtmlForm form = GetLoginForm(page, districtUrl.LoginType, "", "", districtUrl.District.Id, "");
@@ -415,8 +413,7 @@ namespace Telranix.Grades
 
             if (!string.IsNullOrEmpty(credentials.Username))
             {
-                HtmlResponse htmlResponse = await GetHtmlAsync(credentials.BaseUrl);
-                Html html = htmlResponse;
+                Html html = await GetHtmlAsync(credentials.BaseUrl);
 
                 if (html != null)
                 {
