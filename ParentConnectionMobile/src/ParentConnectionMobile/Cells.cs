@@ -72,11 +72,11 @@ namespace ParentConnectionMobile
     /// <summary>
     /// The settings page's two kinds of rows, as their own types so a platform renderer can style each.
     /// </summary>
-    public class ViewCell1 : ViewCell
+    public class DetailCell : ViewCell
     {
     }
 
-    public class ViewCell2 : ViewCell
+    public class ButtonCell : ViewCell
     {
     }
 

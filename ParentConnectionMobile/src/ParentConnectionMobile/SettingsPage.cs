@@ -105,9 +105,9 @@ namespace ParentConnectionMobile
         /// Cell showing a single label styled as a button; a null action leaves the cell with no
         /// tap handler.
         /// </summary>
-        public ViewCell2 ButtonCell(string text, Action OnClick)
+        public ButtonCell ButtonCell(string text, Action OnClick)
         {
-            ViewCell2 cell = new ViewCell2();
+            ButtonCell cell = new ButtonCell();
 
             StackLayout stackLayout = new StackLayout
             {
@@ -139,11 +139,11 @@ namespace ParentConnectionMobile
         /// Two-column row: the fixed type label on the left, and the grey detail on the right,
         /// truncated at the tail so a long value cannot push the type label off.
         /// </summary>
-        public ViewCell1 TypeDetailCell(string type, string detail, Action OnClick)
+        public DetailCell TypeDetailCell(string type, string detail, Action OnClick)
         {
             StackLayout stackLayout = new StackLayout();
 
-            ViewCell1 cell = new ViewCell1();
+            DetailCell cell = new DetailCell();
 
             stackLayout.Orientation = StackOrientation.Horizontal;
             stackLayout.VerticalOptions = LayoutOptions.FillAndExpand;
