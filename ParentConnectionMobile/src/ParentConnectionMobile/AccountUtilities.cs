@@ -60,8 +60,7 @@ namespace ParentConnectionMobile
                 districtUrl = district.Urls.GetUrl(loginType);
             }
 
-            var credentials = new LoginCredentials(parent, districtUrl, username, password, schoolName,  schoolId);
-            return credentials;
+            return new LoginCredentials(parent, districtUrl, username, password, schoolName,  schoolId);
         }
 
         /// <summary>

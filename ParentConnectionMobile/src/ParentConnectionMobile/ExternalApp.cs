@@ -25,8 +25,7 @@ namespace ParentConnectionMobile
 		public static async Task<ExternalApp> Create(APIClient apiClient, string url)
 		{
 			//the url must point to a single External object
-			ExternalApp app = await apiClient.GetObjectAsync<ExternalApp>(url);
-			return app;
+			return await apiClient.GetObjectAsync<ExternalApp>(url);
 		}
 	}
 }
