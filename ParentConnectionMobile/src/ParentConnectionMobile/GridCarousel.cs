@@ -382,9 +382,8 @@ namespace ParentConnectionMobile
 			// The template's root must be a View, or this cast throws. Every cell gets the column
 			// width so that columns line up across rows.
 			var view = (View)dataTemplate.CreateContent ();
-			var bindable = view as BindableObject;
-			if (null != bindable)
-				bindable.BindingContext = item;
+			if (null != view)
+				view.BindingContext = item;
 			view.WidthRequest = page.Pages.ColumnWidth;
 			return view;
 		}
