@@ -187,11 +187,11 @@ namespace ParentConnectionMobile
             vertLayout.Children.Add(details);
 
             // Right side of the grid is the attendance code label
-            var duration = AppStyle.BoundLabel(LabelStyle.MedChar, "AttendanceCode");
+            var attendanceCode = AppStyle.BoundLabel(LabelStyle.MedChar, "AttendanceCode");
 
             // Now, make the custom cell
             return new ViewCell {
-                View = HorizontalGridLayout(vertLayout, duration)
+                View = HorizontalGridLayout(vertLayout, attendanceCode)
             };
         }
 
