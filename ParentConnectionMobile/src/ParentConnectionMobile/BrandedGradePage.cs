@@ -309,7 +309,7 @@ namespace ParentConnectionMobile
                                     }
                                     break;
                                 default:
-                                    studentPage.TintColor = Color.FromHex("#bc140f");
+                                    studentPage.TintColor = Color.FromHex(Config.HighlightColor);
                                     break;
                             }
 
