@@ -305,35 +305,35 @@ namespace ParentConnectionMobile
             // 65, both under 100. Then 100 ends the loop, so Columns is 2.
             int cols = 1;
             Columns = 1;
-            double width1 = 0.0;
+            double totalWidth = 0.0;
             do
             {
-                width1 = (cols * itemWidth) + (cols - 1) * horizontalSpacing;
+                totalWidth = (cols * itemWidth) + (cols - 1) * horizontalSpacing;
 
-                if (width1 < width)
+                if (totalWidth < width)
                 {
                     Columns = cols;
                     cols++;
                 }                
             }
-            while (width1 < width);
+            while (totalWidth < width);
 
             // Rows are counted the same way from the item height, vertical spacing and available
             // height.
             int rows = 1;
             Rows = 1;
-            double height1 = 0.0;
+            double totalHeight = 0.0;
             do
             {
-                height1 = (rows * itemHeight) + (rows - 1) * verticalSpacing;
+                totalHeight = (rows * itemHeight) + (rows - 1) * verticalSpacing;
 
-                if (height1 < height)
+                if (totalHeight < height)
                 {
                     Rows = rows;
                     rows++;
                 }
             }
-            while (height1 < height);
+            while (totalHeight < height);
 
             // A minimum or maximum of zero or less means no limit. The maximum is applied after
             // the minimum, so it wins when the minimum is larger.
