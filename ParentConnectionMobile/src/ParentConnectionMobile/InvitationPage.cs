@@ -104,11 +104,11 @@ namespace ParentConnectionMobile
 			p_messaging			= new Messaging();
 
 			// Set the content
-			var style			= new TableView();
-			style.HasUnevenRows	= true;
+			var tableView		= new TableView();
+			tableView.HasUnevenRows	= true;
 
-			// Set the source table
-			var imageSource		= new TableSection( "" );
+			// Set the table section
+			var section			= new TableSection( "" );
 
 			// Invite from contacts
 			var contactCell		= ImageCell( "Contact.png" , "Contacts" , "Invite friends from your contacts." , true );
@@ -116,7 +116,7 @@ namespace ParentConnectionMobile
 				{
 					Navigation.PushAsync( new InvitationContactsPage() );
 				};
-			imageSource.Add( contactCell );
+			section.Add( contactCell );
 
 			// Invite from email
 			if( p_messaging.CanSendEmail() )
@@ -127,7 +127,7 @@ namespace ParentConnectionMobile
 						// The null recipient leaves the address for the user to enter.
 						p_messaging.SendEmail( this , null , InvitationMessages.GetMessageSubject() , InvitationMessages.GetMessageBody() , false );
 					};
-				imageSource.Add( emailCell );
+				section.Add( emailCell );
 			}
 
 			// Invite from text
@@ -138,14 +138,14 @@ namespace ParentConnectionMobile
 					{
 						p_messaging.SendText( this , null , InvitationMessages.GetMessageBody() );
 					};
-				imageSource.Add( textCell );
+				section.Add( textCell );
 			}
 
-			// Add sources
-			style.Root.Add( imageSource );
+			// Add the section
+			tableView.Root.Add( section );
 
 			// Set the page content
-			Content				= style;
+			Content				= tableView;
 		}
 
 		/// <summary>

@@ -294,8 +294,8 @@ namespace ParentConnectionMobile
 			};
 
 			// Keeps the dot count equal to the carousel's item count.
-			p_carousel.ItemCountChanged += (index) => {
-				p_dots.ItemCount = index;
+			p_carousel.ItemCountChanged += (itemCount) => {
+				p_dots.ItemCount = itemCount;
 			};
 
 			this.Content = p_relativeLayout;

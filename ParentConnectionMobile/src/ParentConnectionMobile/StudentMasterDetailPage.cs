@@ -58,12 +58,12 @@ namespace ParentConnectionMobile
             else
                 createNavigationPages = true;
 
-            StudentPage studentsPage = new StudentPage(createNavigationPages, gradeAPI, credentials, student, grades, attendanceEvents);
+            StudentPage studentPage = new StudentPage(createNavigationPages, gradeAPI, credentials, student, grades, attendanceEvents);
 
             if (createNavigationPages)
-                Detail = studentsPage;
+                Detail = studentPage;
             else
-                Detail = new NavigationPage(studentsPage);
+                Detail = new NavigationPage(studentPage);
         }
     }
 }
