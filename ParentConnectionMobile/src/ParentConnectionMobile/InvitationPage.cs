@@ -41,7 +41,7 @@ namespace ParentConnectionMobile
 			stringBuilder.Append( ",\n\n" );
 			stringBuilder.Append( "You should check out E-notes for Northfield Academy. It's an app that lets you view grades and attendance from the school's parent portal, and it's WAY faster and easier than logging on to the site from your phone.\n\n" );
 			stringBuilder.Append( "You can download the app here: " );
-			stringBuilder.Append( "https://district.example/api/download" );
+			stringBuilder.Append( Config.DownloadUrl );
 
 			return stringBuilder.ToString();
 		}

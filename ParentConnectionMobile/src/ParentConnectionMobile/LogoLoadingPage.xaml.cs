@@ -10,7 +10,7 @@ namespace ParentConnectionMobile
 		{
 			// The colour includes an alpha byte, fully opaque. If FromHex throws, the page keeps
 			// its default background.
-			const String backgroundColorLoading = "#FFbc140f";
+			const String backgroundColorLoading = Config.SplashScreenBackgroundColor;
 			this.IsBusy = true; //Start as busy while we load the configuration information.
             this.Content = new LogoLoadingView();
 

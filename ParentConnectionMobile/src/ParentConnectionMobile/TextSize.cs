@@ -83,8 +83,7 @@ namespace ParentConnectionMobile
 
     public void SetCellHeight(ViewCell cell, View cellLayout, double width)
     {
-      // Same values as DefaultPadding and DefaultForceFullWidth.
-      this.SetCellHeight(cell, cellLayout, width, 5.0, DefaultMinimumHeight, true);
+      this.SetCellHeight(cell, cellLayout, width, DefaultPadding, DefaultMinimumHeight, DefaultForceFullWidth);
     }
 
     public void SetCellHeight(ViewCell cell, View cellLayout, double width, double padding, double minimumHeight, bool forceFullWidth)
@@ -97,7 +96,7 @@ namespace ParentConnectionMobile
 
     public double GetCellHeight(ViewCell cell, View cellLayout, double width)
     {
-      return this.GetCellHeight(cell, cellLayout, width, 5.0, DefaultMinimumHeight, true);
+      return this.GetCellHeight(cell, cellLayout, width, DefaultPadding, DefaultMinimumHeight, DefaultForceFullWidth);
     }
 
     public double GetCellHeight(ViewCell cell, View cellLayout, double width, double padding, double minimumHeight, bool forceFullWidth)
