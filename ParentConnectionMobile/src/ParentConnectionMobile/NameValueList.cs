@@ -193,7 +193,7 @@ namespace ParentConnectionMobile
 		/// <returns>An enumerator that iterates through the array.</returns>
 		IEnumerator IEnumerable.GetEnumerator()
 		{
-			return (IEnumerator)GetEnumerator();
+			return GetEnumerator();
 		}
 
 		/// <summary>

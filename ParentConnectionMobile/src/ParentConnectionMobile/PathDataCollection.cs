@@ -125,7 +125,7 @@ namespace ParentConnectionMobile
     {
       if (storageFile != null)
       {
-        return Add(PathUtilities.GetIsolatedStorageFilePath(storageFile), storageFile.ToString() + ": " + ((System.IO.IsolatedStorage.IsolatedStorage)storageFile).Scope.ToString());
+        return Add(PathUtilities.GetIsolatedStorageFilePath(storageFile), storageFile.ToString() + ": " + storageFile.Scope.ToString());
       }
       return null;
     }
