@@ -111,7 +111,7 @@ namespace ParentConnectionMobile
 		{
 			try
 			{
-				var result = await p_context.SetAppInstanceAsync(code, navigate, animated);
+				await p_context.SetAppInstanceAsync(code, navigate, animated);
 			}
 			catch (Exception ex)
 			{

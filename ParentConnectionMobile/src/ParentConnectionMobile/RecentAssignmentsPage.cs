@@ -245,8 +245,7 @@ namespace ParentConnectionMobile
 			Label gradeReceived = AppStyle.BoundLabel (LabelStyle.MedChar, "GradeReceived");
 			gradeReceived.SetBinding (Label.IsVisibleProperty, "GradeReceivedVisible");
 
-			var viewCell = new ViewCell () { View = HorizontalGridLayout (lhsStack, gradeReceived)};
-			return viewCell;		
+			return new ViewCell () { View = HorizontalGridLayout (lhsStack, gradeReceived)};
 		}
 
 		private Grid HorizontalGridLayout (View leftSide, View rightSide)
