@@ -15,7 +15,7 @@ namespace Telranix.Grades
 
         public int FallSemesterYear { get { return p_fallSemesterYear; } }
 
-        public int SpringemesterYear { get { return p_springSemesterYear; } }
+        public int SpringSemesterYear { get { return p_springSemesterYear; } }
 
         public DateTime GetFullDate(MonthDay monthDay)
         {
