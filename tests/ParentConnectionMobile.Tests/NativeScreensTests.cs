@@ -187,8 +187,8 @@ namespace ParentConnectionMobile.Tests
                 Assert.Equal((1, -1, ""), (fired, items.SelectedIndex, items.SelectedText));
             });
 
-            Assert.Equal("Portal closed.", ErrorView.GetErrrorMessage(new SpecificErrorException("Portal closed."), "Default"));
-            Assert.Equal("Default", ErrorView.GetErrrorMessage(new InvalidOperationException("stack trace text"), "Default"));
+            Assert.Equal("Portal closed.", ErrorView.GetErrorMessage(new SpecificErrorException("Portal closed."), "Default"));
+            Assert.Equal("Default", ErrorView.GetErrorMessage(new InvalidOperationException("stack trace text"), "Default"));
         }
     }
 }

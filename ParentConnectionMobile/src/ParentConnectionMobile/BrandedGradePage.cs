@@ -354,7 +354,7 @@ namespace ParentConnectionMobile
         /// </summary>
         private void OnError(LoginCredentials credentials, Page page, GradeAPIManager gradeAPI, Exception ex)
         {
-            Content = new ErrorView(ErrorView.GetErrrorMessage(ex, ErrorView.DefaultMessage), "Try Again", RetryLoad);
+            Content = new ErrorView(ErrorView.GetErrorMessage(ex, ErrorView.DefaultMessage), "Try Again", RetryLoad);
         }
 
         private async Task RetryLoad()

@@ -16,7 +16,7 @@ namespace ParentConnectionMobile
         /// Only a SpecificErrorException's message is meant for the user; any other exception
         /// gets the default message.
         /// </summary>
-        public static string GetErrrorMessage(Exception ex, string defaultMessage)
+        public static string GetErrorMessage(Exception ex, string defaultMessage)
         {
             if (ex is SpecificErrorException)
                 return ex.Message;
@@ -27,7 +27,7 @@ namespace ParentConnectionMobile
         {
         }
 
-        public ErrorView(Exception ex) : this(GetErrrorMessage(ex, DefaultMessage), null, null)
+        public ErrorView(Exception ex) : this(GetErrorMessage(ex, DefaultMessage), null, null)
         {
         }
 
@@ -70,7 +70,7 @@ namespace ParentConnectionMobile
         public ErrorPage(string title, Exception ex, string retryText, Func<Task> retry)
         {
             Title = title;
-            Content = new ErrorView(ErrorView.GetErrrorMessage(ex, ErrorView.DefaultMessage), retryText, retry);
+            Content = new ErrorView(ErrorView.GetErrorMessage(ex, ErrorView.DefaultMessage), retryText, retry);
         }
     }
 }

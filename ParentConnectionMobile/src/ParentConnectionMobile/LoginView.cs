@@ -529,7 +529,7 @@ namespace ParentConnectionMobile
         {
                     loadingView.IsVisible = false;
                     p_loggingIn = false;
-                    DisplayError(ErrorView.GetErrrorMessage(ex,"There was a problem connecting to the server.  Please try again later."), false);
+                    DisplayError(ErrorView.GetErrorMessage(ex,ErrorView.DefaultMessage), false);
         }
         void OnLoginFailed(LoginCredentials credentials, Page page, GradeAPIManager gradeAPI, Exception ex)
         {
