@@ -77,7 +77,7 @@ namespace ParentConnectionMobile
 		/// <summary>
 		/// The size of the dots
 		/// </summary>
-		public static readonly BindableProperty DotSizeProperty = BindableProperty.Create(propertyName: "DotSize", returnType: typeof(double), declaringType: typeof(PagerIndicatorDots), defaultValue: default(double) + 23, defaultBindingMode: BindingMode.OneWay, validateValue: null, propertyChanged: (bindable, oldValue, newValue) =>
+		public static readonly BindableProperty DotSizeProperty = BindableProperty.Create(propertyName: "DotSize", returnType: typeof(double), declaringType: typeof(PagerIndicatorDots), defaultValue: 23.0, defaultBindingMode: BindingMode.OneWay, validateValue: null, propertyChanged: (bindable, oldValue, newValue) =>
 		{
 			var indicator = (PagerIndicatorDots)bindable;
 			var iNewValue = (double)newValue;

@@ -34,7 +34,7 @@ namespace ParentConnectionMobile
               builder.Clear();
             }
           }
-          else if (Convert.ToInt32(c) == 34)
+          else if (c == '"')
           {
             bQuote = !bQuote;
           }
